@@ -1,0 +1,34 @@
+using Microsoft.SqlServer.Dts.Runtime.Wrapper;
+using System;
+using System.Security.Principal;
+
+namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
+{
+    /// <summary>
+    /// Turns the binary objectSID into its text form so it fits a DT_WSTR column of width 65.
+    /// </summary>
+    public class ObjectSIDAttribute : StringTypeAttribute
+    {
+        public ObjectSIDAttribute() : base("objectSID", "SID", false, 65)
+        {
+        }
+
+        public override Type DotNetTypeEquivalent
+        {
+            get { return Type.GetType("System.String"); }
+        }
+
+        public override DataType SSISTypeEquivalent
+        {
+            get { return DataType.DT_WSTR; }
+        }
+
+        public override object TranslateValueFromActiveDirectoryFormat(object adAttributeValue)
+        {
+            var adValue = (byte[]) adAttributeValue;
+            // Reads the SID starting at offset zero of the attribute bytes.
+            var sid = new SecurityIdentifier(adValue, 0);
+            return sid.ToString();
+        }
+    }
+}
