@@ -1,5 +1,5 @@
 using System;
-using DirectoryServicesProtocolsExtensions.LdapConnection.MetaData.SemanticAttributeGroupings;
+using DirectoryServicesProtocolsExtensions.MetaData.SemanticAttributeGroupings;
 
 namespace SsisLdapSource
 {

@@ -1,3 +1,6 @@
+using System.DirectoryServices.Protocols;
+using System.Net;
+
 namespace ActiveDirectoryETL.LDAPQueries
 {
     /// <summary>
@@ -26,6 +29,17 @@ namespace ActiveDirectoryETL.LDAPQueries
             ConnectionAccountName = connectionAccountName;
             ConnectionAccountPassword = connectionAccountPassword;
             UseProcessSecurityContext = false;
+        }
+
+        /// <summary>
+        /// A connection to the host, signed in as the account, or as the process when its security
+        /// context is used.
+        /// </summary>
+        internal LdapConnection BuildLdapConnection()
+        {
+            return UseProcessSecurityContext
+                ? new LdapConnection(HostOrDomainName)
+                : new LdapConnection(new LdapDirectoryIdentifier(HostOrDomainName), new NetworkCredential(ConnectionAccountName, ConnectionAccountPassword));
         }
     }
 }

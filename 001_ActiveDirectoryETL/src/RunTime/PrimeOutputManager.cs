@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
+using LDAPETL.RunTime;
 using Microsoft.SqlServer.Dts.Pipeline;
 
 namespace ActiveDirectoryETL.RunTime

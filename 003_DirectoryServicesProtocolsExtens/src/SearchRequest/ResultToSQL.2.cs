@@ -6,10 +6,11 @@ using System.Security.Principal;
 using System.Data.Common;
 using System.Data.SqlClient;
 using DirectoryServicesProtocolsExtensions.LdapConnection.MetaData;
+using DirectoryServicesProtocolsExtensions.MetaData;
 
 namespace DirectoryServicesProtocolsExtensions.SearchRequest
 {
-    public static class ResultToSQL
+    public static partial class ResultToSql
     {
         /// <summary>
         /// Builds an empty table with one column per requested attribute, in request order; no rows

@@ -7,7 +7,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchRequest
     /// <summary>
     /// Builds an empty table whose columns mirror the attributes requested in a search.
     /// </summary>
-    public static class ResultToSql
+    public static partial class ResultToSql
     {
         /// <summary>
         /// Builds the data table to hold results.

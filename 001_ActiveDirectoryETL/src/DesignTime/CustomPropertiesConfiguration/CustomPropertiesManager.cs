@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.DirectoryServices.Protocols;
+using ActiveDirectoryETL.LDAPQueries.ActiveDirectory;
+using LDAPETL.DesignTime.CustomPropertiesConfiguration;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
 
 namespace ActiveDirectoryETL.DesignTime.CustomPropertiesConfiguration
@@ -7,7 +10,7 @@ namespace ActiveDirectoryETL.DesignTime.CustomPropertiesConfiguration
     /// Typed access to the component's custom properties; each name must already exist in the
     /// collection or the indexer throws.
     /// </summary>
-    public class CustomPropertiesManager
+    public class CustomPropertiesManager : ILDAPSourceCustomPropertiesManager
     {
         private readonly IDTSComponentMetaData100 componentMetaData;
 
@@ -161,6 +164,33 @@ namespace ActiveDirectoryETL.DesignTime.CustomPropertiesConfiguration
             // Parsed the same way as PageSize; "4000" is stored as the int 4000, which the column
             // manager reads back as its length limit.
             componentMetaData.CustomPropertyCollection["MaxColumnSpaceAllocation"].Value = int.Parse(maxColumnSpaceAllocationProperty);
+        }
+
+        /// <summary>
+        /// A new connection to the domain on each call, not yet bound.
+        /// </summary>
+        public LdapConnection GetLdapConnection()
+        {
+            return new QueryParametersFactory(this).GetDataQueryParameters().BuildLdapConnection();
+        }
+
+        /// <summary>
+        /// Reads the schema naming context from the forest on each call.
+        /// </summary>
+        public SearchRequest GetSchemaMetaDiscoverySearchRequest()
+        {
+            return new QueryParametersFactory(this).GetSchemaQueryParameters()
+                .BuildSchemaSearchRequest(GetAttributesToLoadPropertyValue(), GetPageSizePropertyValue());
+        }
+
+        public SearchRequest GetDataSearchRequest()
+        {
+            return new QueryParametersFactory(this).GetDataQueryParameters().BuildSearchRequest();
+        }
+
+        public int GetMaxColumnSpaceAllocation()
+        {
+            return GetMaxColumnSpaceAllocationPropertyValue();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using ActiveDirectoryETL.DesignTime.CustomPropertiesConfiguration;
+using LDAPETL.DesignTime.Validation;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
 
 namespace ActiveDirectoryETL.DesignTime.Validation

@@ -26,7 +26,8 @@ namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
 
         public override object TranslateValueFromActiveDirectoryFormat(object adAttributeValue)
         {
-            var integerEncodedActiveDirectoryDateTimeAttribute = (long)adAttributeValue;
+            // The directory returns the number as text.
+            var integerEncodedActiveDirectoryDateTimeAttribute = long.Parse(adAttributeValue.ToString());
 
             // Zero, minus one and Int64.MaxValue are read as "no date" and map to the largest
             // representable UTC second, so they still fit a timestamp column.

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Security.Principal;
 using System.Data.Common;
 using System.Data.SqlClient;
+using DirectoryServicesProtocolsExtensions.MetaData;
 
 namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
 {
@@ -119,7 +120,7 @@ namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
                 return LdapValueDecoder.DecodeObjectGUIDValue;
 
             if (SIDEncodedBinaryAttributes.Contains(attributeName, StringComparer.OrdinalIgnoreCase))
-                return LdapValueDecoder.DecodeObjectSIDValue;
+                return LdapValueDecoder.DecodeObjectSidValue;
 
             return null;
         }
@@ -132,7 +133,7 @@ namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
                 return LdapValueDecoder.DecodeGeneralizedTime;
 
             if (UTCGenerilizedTimeAttributes.Contains(rfc2252Syntax))
-                return LdapValueDecoder.DecodeUTCGeneralizedTime;
+                return LdapValueDecoder.DecodeUtcGeneralizedTime;
             
             return null;
         }

@@ -1,4 +1,5 @@
 using System;
+using DirectoryServicesProtocolsExtensions.LdapConnection.MetaData;
 using Microsoft.SqlServer.Dts.Runtime.Wrapper;
 
 namespace LDAPETL.LDAPToSSISTDataTypeMappings

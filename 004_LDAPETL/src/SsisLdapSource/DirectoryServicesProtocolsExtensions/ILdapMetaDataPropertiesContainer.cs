@@ -1,3 +1,5 @@
+using DirectoryServicesProtocolsExtensions.MetaData.SemanticAttributeGroupings;
+
 namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 {
     /// <summary>

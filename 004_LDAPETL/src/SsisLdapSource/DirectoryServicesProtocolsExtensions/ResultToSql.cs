@@ -1,5 +1,7 @@
 using System.Data;
 using System.DirectoryServices.Protocols;
+using DirectoryServicesProtocolsExtensions.MetaData;
+using DirectoryServicesProtocolsExtensions.LdapConnection;
 
 namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.DirectoryServices.Protocols;
+using DirectoryServicesProtocolsExtensions.MetaData;
+using DirectoryServicesProtocolsExtensions.SearchRequest;
 
 namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices.Protocols;
+using DirectoryServicesProtocolsExtensions.MetaData;
+using DirectoryServicesProtocolsExtensions.LdapConnection;
 
 namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 {

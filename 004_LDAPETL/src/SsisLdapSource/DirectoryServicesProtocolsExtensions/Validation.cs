@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.DirectoryServices.Protocols;
 using System.Linq;
 using System.Text;
+using DirectoryServicesProtocolsExtensions.MetaData;
+using DirectoryServicesProtocolsExtensions.LdapConnection;
 
 namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
+namespace DirectoryServicesProtocolsExtensions.MetaData.SemanticAttributeGroupings
 {
     /// <summary>
     /// Base for named lists of attribute names that share one decoding rule.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
+namespace DirectoryServicesProtocolsExtensions.MetaData
 {
     /// <summary>
     /// Maps a schema attribute syntax OID to the raw .NET type its values are read as, before any

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices.Protocols;
 
-namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
+namespace DirectoryServicesProtocolsExtensions.SearchRequest
 {
     /// <summary>
     /// Reads one attribute of one entry in chunks with the ";range=low-high" syntax until the
     /// server marks the last chunk.
     /// </summary>
-    public class RangeRetrievalSearchRequest : SearchRequest
+    public class RangeRetrievalSearchRequest : System.DirectoryServices.Protocols.SearchRequest
     {
         private readonly string rangeExpansionDirectiveTemplate;
         private readonly string initialExpansionDirective;
@@ -43,7 +43,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
         /// Returns every value as a string collected from all chunks; it stops silently on a null
         /// response or when not exactly one entry returns.
         /// </summary>
-        public IEnumerable<string> Execute(LdapConnection ldapConnection)
+        public IEnumerable<string> Execute(System.DirectoryServices.Protocols.LdapConnection ldapConnection)
         {
             var valuePairIndex = 0;
             var attributeExpansionComplete = false;

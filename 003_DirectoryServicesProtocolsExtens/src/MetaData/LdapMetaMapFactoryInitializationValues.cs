@@ -1,6 +1,7 @@
 using System.Collections.Generic;
+using DirectoryServicesProtocolsExtensions.MetaData.SemanticAttributeGroupings;
 
-namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
+namespace DirectoryServicesProtocolsExtensions.MetaData
 {
     /// <summary>
     /// Bundles the five attribute-name groups the meta-map factory reads to decide how each

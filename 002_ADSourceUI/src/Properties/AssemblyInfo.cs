@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests drive the editor's internal form and helpers.
+[assembly: InternalsVisibleTo("Tests")]

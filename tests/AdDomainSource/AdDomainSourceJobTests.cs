@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ActiveDirectoryETL;
+using ActiveDirectoryETL.DesignTime.CustomPropertiesConfiguration;
+using Microsoft.SqlServer.Dts.Pipeline;
+using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
+using Microsoft.SqlServer.Dts.Runtime.Wrapper;
+using SsisHost;
+using Xunit;
+
+namespace Tests.AdDomainSource
+{
+    /// <summary>
+    /// Jobs B1-B4 of the "Active Directory Domain Source", through the component as the host drives it.
+    /// </summary>
+    [Collection("Directory")]
+    public class AdDomainSourceJobTests
+    {
+        internal const string TypeName = "ActiveDirectoryETL.ActiveDirectoryDataFlowSource";
+        internal const string Attributes = "objectGUID,distinguishedName,objectCategory,sAMAccountName,member,pwdLastSet,whenCreated";
+        private readonly DirectoryFixture directory;
+
+        public AdDomainSourceJobTests(DirectoryFixture directory)
+        {
+            this.directory = directory;
+        }
+
+        /// <summary>The component set up with the input; "Name=Value" overrides replace its settings.</summary>
+        internal static ComponentHost NewHost(DirectoryFixture directory, params string[] overrides)
+        {
+            var server = directory.Host + ":" + directory.Port;
+            var settings = new Dictionary<string, string>
+            {
+                { "ForestName", server }, { "DomainName", server }, { "BaseDN", directory.BaseDN },
+                { "UseTaskSecurityContext", "false" }, { "ConnectionAccountName", directory.AdminDN },
+                { "ConnectionAccountPassword", directory.AdminPassword },
+                { "SearchFilter", "(|(objectClass=user)(objectClass=group))" }, { "AttributesToLoad", Attributes }, { "PageSize", "2" }
+            };
+            foreach (var setting in overrides)
+                settings[setting.Substring(0, setting.IndexOf('='))] = setting.Substring(setting.IndexOf('=') + 1);
+            var host = new ComponentHost(TypeName);
+            foreach (var setting in settings) host.SetProperty(setting.Key, setting.Value);
+            return host;
+        }
+
+        internal static IDTSOutputColumn100 Column(ComponentHost host, string name)
+        {
+            return host.MetaData.OutputCollection[0].OutputColumnCollection[name];
+        }
+
+        [Fact]
+        public void B1_AddedToADataFlow_ItCreatesThePropertiesItsManagerReadsAndOneOutput()
+        {
+            var attribute = (DtsPipelineComponentAttribute)Attribute.GetCustomAttribute(typeof(ActiveDirectoryDataFlowSource), typeof(DtsPipelineComponentAttribute));
+            Assert.Equal("Active Directory Domain Source", attribute.DisplayName);
+            Assert.Equal(ComponentType.SourceAdapter, attribute.ComponentType);
+            Assert.Equal("ADSourceUI.ActiveDirectoryDataflowSourceUI, ADSourceUI", attribute.UITypeName);
+
+            var host = new ComponentHost(TypeName);
+            var properties = host.MetaData.CustomPropertyCollection.Cast<IDTSCustomProperty100>().ToList();
+            Assert.Equal(new[] { "ForestName", "DomainName", "BaseDN", "UseTaskSecurityContext", "ConnectionAccountName", "ConnectionAccountPassword",
+                "SearchFilter", "AttributesToLoad", "PageSize", "SortOn", "MaxColumnSpaceAllocation" }, properties.Select(p => p.Name));
+            Assert.Equal(new[] { "ConnectionAccountPassword" }, properties.Where(p => p.EncryptionRequired).Select(p => p.Name));
+
+            // The designer sets the list as comma text and the numbers as text; the manager's casts read them back.
+            host.SetProperty("AttributesToLoad", "objectGUID,member");
+            host.SetProperty("PageSize", "2");
+            host.SetProperty("UseTaskSecurityContext", "false");
+            var manager = new CustomPropertiesManager(host.MetaData);
+            Assert.Equal(new List<string> { "objectGUID", "member" }, manager.GetAttributesToLoadPropertyValue());
+            Assert.Equal(2, manager.GetPageSizePropertyValue());
+            Assert.False(manager.GetUseTaskSecurityContextPropertyValue());
+            Assert.Equal(300, manager.GetMaxColumnSpaceAllocationPropertyValue());
+            Assert.Equal("objectGUID", manager.GetSortOnPropertyValue());
+            Assert.Equal(1, host.MetaData.OutputCollection.Count);
+            Assert.Empty(host.Errors);
+        }
+
+        [Fact]
+        public void B2_Validate_AsksForNewMetadataFirstThenPasses()
+        {
+            var host = NewHost(directory);
+
+            Assert.Equal(DTSValidationStatus.VS_NEEDSNEWMETADATA, host.DesignTime.Validate());
+            Assert.Empty(host.Errors);
+            Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
+            Assert.Empty(host.Errors);
+        }
+
+        [Fact]
+        public void B3_ReinitializeMetaData_TypesTheColumnsFromTheSchemaAndResetsChangedTypes()
+        {
+            var host = NewHost(directory);
+            host.Validate();
+
+            var columns = host.MetaData.OutputCollection[0].OutputColumnCollection.Cast<IDTSOutputColumn100>()
+                .Select(c => c.Name + " " + c.DataType + " " + c.Length);
+            Assert.Equal(new[]
+            {
+                "objectGUID DT_GUID 0", "distinguishedName DT_WSTR 300", "objectCategory DT_WSTR 300", "sAMAccountName DT_WSTR 256",
+                "member DT_WSTR 300", "pwdLastSet DT_DBTIMESTAMP 0", "whenCreated DT_DBTIMESTAMP 0"
+            }, columns);
+
+            // Columns still matching AttributesToLoad are kept and get their schema types back
+            // (the component refuses type changes, so a stale type is set on the metadata).
+            var lineageID = Column(host, "pwdLastSet").LineageID;
+            Column(host, "pwdLastSet").SetDataTypeProperties(DataType.DT_WSTR, 20, 0, 0, 0);
+            host.DesignTime.ReinitializeMetaData();
+            Assert.Equal(DataType.DT_DBTIMESTAMP, Column(host, "pwdLastSet").DataType);
+            Assert.Equal(lineageID, Column(host, "pwdLastSet").LineageID);
+            Assert.Empty(host.Errors);
+        }
+
+        /// <summary>Signed in with the admin account, and with the task's own (here anonymous) identity.</summary>
+        [Theory]
+        [InlineData("false")]
+        [InlineData("true")]
+        public void B4_Run_ReadsEveryPageIntoTheBufferAsTheColumnsTypes(string useTaskSecurityContext)
+        {
+            var host = NewHost(directory, "UseTaskSecurityContext=" + useTaskSecurityContext);
+            Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
+
+            Assert.True(host.Run(), string.Join("; ", host.Errors));
+
+            // 6 entries (3 pages of 2), plus one row per member value: Staff has 3, Admins 1.
+            Assert.Equal(10, host.Rows.Count);
+            Assert.True(host.Buffers[0].EndOfRowset);
+            var alice = host.Rows.Single(row => "alice".Equals(row[3]));
+            Assert.Equal(new Guid("3f2504e0-4f89-11d3-9a0c-0305e82c3301"), alice[0]);
+            Assert.Equal("CN=Alice Adams,CN=Users,DC=example,DC=com", alice[1]);
+            Assert.Equal(new DateTime(2024, 1, 15, 9, 30, 0), alice[5]);
+            Assert.Equal(new DateTime(2023, 3, 1, 8, 0, 0), alice[6]);
+            Assert.Equal(6, host.Rows.Where(row => row[4] == null).Select(row => row[0]).Distinct().Count());
+        }
+    }
+}
