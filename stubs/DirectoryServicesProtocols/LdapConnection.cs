@@ -5,6 +5,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using N = Novell.Directory.Ldap;
 
 namespace System.DirectoryServices.Protocols
@@ -152,9 +153,26 @@ namespace System.DirectoryServices.Protocols
             return response;
         }
 
+        /// <summary>
+        /// Novell's reader thread dies, taking the process with it, when the stream is closed under a
+        /// read; so its socket is shut down first (the reader ends on end of stream), then it disconnects.
+        /// </summary>
         public void Dispose()
         {
-            if (connection.Connected) connection.Disconnect();
+            if (!connection.Connected) return;
+            const Reflection.BindingFlags field = Reflection.BindingFlags.Instance | Reflection.BindingFlags.NonPublic;
+            var conn = typeof(N.LdapConnection).GetField("conn", field).GetValue(connection);
+            var socket = (TcpClient) conn.GetType().GetField("socket", field).GetValue(conn);
+            var reader = (Threading.Thread) conn.GetType().GetField("reader", field).GetValue(conn);
+            if (socket != null) socket.Client.Shutdown(SocketShutdown.Both);
+            if (reader != null) reader.Join(1000);
+            try
+            {
+                connection.Disconnect();
+            }
+            catch (N.LdapException)
+            {
+            }
         }
 
         private void Connect()

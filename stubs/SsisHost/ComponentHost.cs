@@ -35,7 +35,7 @@ namespace SsisHost
         {
             var type = FindType(componentTypeName);
             if (type == null || !typeof(PipelineComponent).IsAssignableFrom(type))
-                throw new ArgumentException("No data-flow component class " + componentTypeName + " in " + AppDomain.CurrentDomain.BaseDirectory);
+                throw new ArgumentException("No data-flow component class " + componentTypeName + " in " + HostFolder);
             var attribute = ComponentAttribute(type);
             Component = (PipelineComponent)Activator.CreateInstance(type);
             MetaData = new ComponentMetaData100(Component, attribute != null && attribute.DisplayName != null ? attribute.DisplayName : type.Name);
@@ -247,14 +247,19 @@ namespace SsisHost
             return (DtsPipelineComponentAttribute)Attribute.GetCustomAttribute(type, typeof(DtsPipelineComponentAttribute));
         }
 
+        /// <summary>The folder the host and the components it can load were built into.</summary>
+        private static string HostFolder
+        {
+            get { return Path.GetDirectoryName(typeof(ComponentHost).Assembly.Location); }
+        }
+
         private static Type FindType(string fullName)
         {
             var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null);
-            var folder = AppDomain.CurrentDomain.BaseDirectory;
-            foreach (var path in Directory.GetFiles(folder, "*.dll").Concat(Directory.GetFiles(folder, "*.exe")))
+            foreach (var path in Directory.GetFiles(HostFolder, "*.dll").Concat(Directory.GetFiles(HostFolder, "*.exe")))
             {
                 if (type != null) break;
-                try { type = Assembly.Load(AssemblyName.GetAssemblyName(path)).GetType(fullName); }
+                try { type = Assembly.LoadFrom(path).GetType(fullName); }
                 catch (BadImageFormatException) { }
                 catch (FileLoadException) { }
             }

@@ -166,7 +166,7 @@ namespace Tests.AdDomainSource
         public void ColumnValidator_ChecksCountNamesAndDuplicates(string attributesToLoad, bool missingColumn, string message)
         {
             var host = AdDomainSourceJobTests.NewHost(directory);
-            Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
+            Assert.True(host.Validate() == DTSValidationStatus.VS_ISVALID, string.Join("; ", host.Errors));
             host.SetProperty("AttributesToLoad", attributesToLoad);
 
             var error = Record.Exception(() => new ColumnValidator(host.MetaData, new CustomPropertiesManager(host.MetaData)).Validate());

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ADSourceUI;
@@ -25,7 +26,6 @@ namespace Tests.Editor
         public EditorTests(DirectoryFixture directory)
         {
             this.directory = directory;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             host = new ComponentHost("ActiveDirectoryETL.ActiveDirectoryDataFlowSource");
             var server = directory.Host + ":" + directory.Port;
             foreach (var property in new[]
@@ -117,7 +117,7 @@ namespace Tests.Editor
         }
 
         [Theory]
-        [InlineData(1, 2)]
+        [InlineData(1, 1)]
         [InlineData(0, 10)]
         public void B8_PreviewFillsTheGridWithTheFirstRowsOrAllPages(int limit, int rows)
         {
@@ -141,10 +141,9 @@ namespace Tests.Editor
             {
                 Select(form, "tabControl1", 1);
                 form.TxtPageSize.Text = "ten";
-                Assert.Throws<FormatException>(() => new QueryPreviewHelper(form).GeneratePreview(1));
+                var failure = Assert.Throws<FormatException>(() => new QueryPreviewHelper(form).GeneratePreview(1));
 
-                var message = MessageShownBy(() => Preview(form));
-                Assert.NotEmpty(message);
+                Assert.Equal(failure.Message, MessageShownBy(() => Preview(form)));
                 Assert.True(form.Controls.Find("btnPreviewQueryResult", true)[0].Enabled);
                 Assert.Null(form.DataGridViewQuerySample.DataSource);
             }
@@ -187,10 +186,13 @@ namespace Tests.Editor
         }
 
         /// <summary>
-        /// Clicks Preview and pumps messages until the background query's end enables the button again.
+        /// Clicks Preview and pumps messages until the background query's end enables the button again; the
+        /// query's end comes back to this thread as under a dialog's message loop.
         /// </summary>
         private static void Preview(Form form)
         {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var button = form.Controls.Find("btnPreviewQueryResult", true)[0];
             ((Button)button).PerformClick();
             var clock = Stopwatch.StartNew();
@@ -199,6 +201,7 @@ namespace Tests.Editor
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
+            SynchronizationContext.SetSynchronizationContext(previous);
         }
 
         /// <summary>
@@ -213,7 +216,8 @@ namespace Tests.Editor
                 {
                     foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                     {
-                        message = string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + box.Text;
+                        // Mono's message box paints its text, which it keeps in a field.
+                        message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                         box.Close();
                     }
                 };
