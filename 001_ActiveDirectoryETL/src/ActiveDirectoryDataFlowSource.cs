@@ -11,7 +11,6 @@ using ActiveDirectoryETL.RunTime;
 using LDAPETL.DesignTime.CustomPropertiesConfiguration;
 using LDAPETL.DesignTime.Validation;
 using LDAPETL.RunTime;
-using LDAPETL.TypeConverters;
 using Microsoft.SqlServer.Dts.Pipeline;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
 
@@ -52,19 +51,7 @@ namespace ActiveDirectoryETL
         public override void ProvideComponentProperties()
         {
             RemoveAllInputsOutputsAndCustomProperties();
-            foreach (var propertyInfo in CustomProperties)
-            {
-                IDTSCustomProperty100 newProperty = ComponentMetaData.CustomPropertyCollection.New();
-                newProperty.Name = propertyInfo.Name;
-                newProperty.Description = propertyInfo.Description;
-                newProperty.EncryptionRequired = propertyInfo.IsEncryptionRequired;
-                newProperty.Value = propertyInfo.DefaultValue;
-                newProperty.ExpressionType = DTSCustomPropertyExpressionType.DCPET_CDATA;
-                if (propertyInfo.IsCommaDelimitedToStringArrayTypeConverterRequired)
-                {
-                    newProperty.TypeConverter = typeof(CommaDelimitedToStringArrayTypeConverter).AssemblyQualifiedName;
-                }
-            }
+            new CustomPropertiesFactory(ComponentMetaData, CustomProperties).AddCustomProperties();
 
             ComponentMetaData.OutputCollection.New().Name = "Active Directory Domain Source Output";
         }

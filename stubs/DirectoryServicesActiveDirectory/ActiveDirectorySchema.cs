@@ -9,7 +9,7 @@ using System.Net;
 
 namespace System.DirectoryServices.ActiveDirectory
 {
-    public enum DirectoryContextType { Domain = 0, Forest = 1, DirectoryServer = 2, ConfigurationSet = 3, ApplicationPartition = 4 }
+    public enum DirectoryContextType { Forest = 1 }
 
     public enum ActiveDirectorySyntax
     {
@@ -21,27 +21,16 @@ namespace System.DirectoryServices.ActiveDirectory
     /// <summary>Names the server ("host:port") and the account to use; no account means an anonymous connection.</summary>
     public class DirectoryContext
     {
-        public DirectoryContext(DirectoryContextType contextType) : this(contextType, null, null, null)
-        {
-        }
-
         public DirectoryContext(DirectoryContextType contextType, string name) : this(contextType, name, null, null)
-        {
-        }
-
-        public DirectoryContext(DirectoryContextType contextType, string username, string password) : this(contextType, null, username, password)
         {
         }
 
         public DirectoryContext(DirectoryContextType contextType, string name, string username, string password)
         {
-            ContextType = contextType;
             Name = name;
             UserName = username;
             Password = password;
         }
-
-        public DirectoryContextType ContextType { get; }
 
         public string Name { get; }
 
@@ -114,36 +103,25 @@ namespace System.DirectoryServices.ActiveDirectory
                     return DirectoryContext.SchemaNamingContext(connection);
             }
         }
-
-        public ActiveDirectorySchemaProperty FindProperty(string ldapDisplayName)
-        {
-            return ActiveDirectorySchemaProperty.FindByName(context, ldapDisplayName);
-        }
     }
 
     public class ActiveDirectorySchemaProperty
     {
-        private static readonly string[] SchemaAttributes = {"lDAPDisplayName", "attributeID", "attributeSyntax", "oMSyntax", "isSingleValued", "rangeLower", "rangeUpper"};
+        private static readonly string[] SchemaAttributes = {"lDAPDisplayName", "attributeSyntax", "oMSyntax", "isSingleValued", "rangeUpper"};
 
         private ActiveDirectorySchemaProperty(SearchResultEntry entry)
         {
             Name = Value(entry, "lDAPDisplayName");
-            Oid = Value(entry, "attributeID");
             IsSingleValued = string.Equals(Value(entry, "isSingleValued"), "TRUE", StringComparison.OrdinalIgnoreCase);
-            RangeLower = Number(entry, "rangeLower");
             RangeUpper = Number(entry, "rangeUpper");
             Syntax = ToSyntax(Value(entry, "attributeSyntax"), Number(entry, "oMSyntax") ?? 0);
         }
 
         public string Name { get; }
 
-        public string Oid { get; }
-
         public ActiveDirectorySyntax Syntax { get; }
 
         public bool IsSingleValued { get; }
-
-        public int? RangeLower { get; }
 
         public int? RangeUpper { get; }
 
@@ -155,18 +133,13 @@ namespace System.DirectoryServices.ActiveDirectory
             var escaped = ldapDisplayName.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29");
             var found = Find(context, "(&(objectClass=attributeSchema)(lDAPDisplayName=" + escaped + "))").FirstOrDefault();
             if (found == null)
-                throw new ActiveDirectoryObjectNotFoundException("The specified attribute \"" + ldapDisplayName + "\" could not be found in the schema.", typeof(ActiveDirectorySchemaProperty), ldapDisplayName);
+                throw new ActiveDirectoryObjectNotFoundException("The specified attribute \"" + ldapDisplayName + "\" could not be found in the schema.");
             return found;
         }
 
         internal static List<ActiveDirectorySchemaProperty> Find(DirectoryContext context, string filter)
         {
             return context.Search(null, filter, SchemaAttributes).Select(entry => new ActiveDirectorySchemaProperty(entry)).ToList();
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
 
         /// <summary>(attributeSyntax, oMSyntax) as Active Directory defines the syntaxes.</summary>
@@ -213,16 +186,6 @@ namespace System.DirectoryServices.ActiveDirectory
         {
             InnerList.AddRange(properties.ToList());
         }
-
-        public ActiveDirectorySchemaProperty this[int index]
-        {
-            get { return (ActiveDirectorySchemaProperty) InnerList[index]; }
-        }
-
-        public bool Contains(ActiveDirectorySchemaProperty schemaProperty)
-        {
-            return InnerList.Contains(schemaProperty);
-        }
     }
 
     public class ActiveDirectoryOperationException : Exception
@@ -234,14 +197,8 @@ namespace System.DirectoryServices.ActiveDirectory
 
     public class ActiveDirectoryObjectNotFoundException : Exception
     {
-        public ActiveDirectoryObjectNotFoundException(string message, Type type, string name) : base(message)
+        public ActiveDirectoryObjectNotFoundException(string message) : base(message)
         {
-            Type = type;
-            Name = name;
         }
-
-        public Type Type { get; }
-
-        public string Name { get; }
     }
 }

@@ -34,9 +34,6 @@ namespace System.DirectoryServices.Protocols
 
     public class LdapSessionOptions
     {
-        /// <summary>Always LDAP v3 here.</summary>
-        public int ProtocolVersion { get; set; } = 3;
-
         /// <summary>Handed to Novell's connection when it connects.</summary>
         public bool SecureSocketLayer { get; set; }
     }
@@ -75,28 +72,17 @@ namespace System.DirectoryServices.Protocols
             set { credential = value; }
         }
 
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
-
-        public bool AutoBind { get; set; } = true;
-
         public LdapSessionOptions SessionOptions { get; } = new LdapSessionOptions();
 
+        /// <summary>Basic, and Negotiate with a credential: simple bind as the credential's user name (a DN here). Else anonymous.</summary>
         public void Bind()
         {
-            Bind(credential);
-        }
-
-        /// <summary>Basic, and Negotiate with a credential: simple bind as the credential's user name (a DN here). Else anonymous.</summary>
-        public void Bind(NetworkCredential newCredential)
-        {
             Connect();
-            var simple = AuthType == AuthType.Basic || (AuthType == AuthType.Negotiate && newCredential != null && !string.IsNullOrEmpty(newCredential.UserName));
-            if (AuthType != AuthType.Anonymous && !simple && AuthType != AuthType.Negotiate)
-                throw new LdapException(7, ErrorMessages.For(7));
+            var simple = AuthType == AuthType.Basic || (AuthType == AuthType.Negotiate && credential != null && !string.IsNullOrEmpty(credential.UserName));
             try
             {
                 if (simple)
-                    connection.Bind(3, newCredential == null ? "" : newCredential.UserName, newCredential == null ? "" : newCredential.Password);
+                    connection.Bind(3, credential == null ? "" : credential.UserName, credential == null ? "" : credential.Password);
                 else if (connection.Bound)
                     connection.Bind(3, null, (string) null);
             }
@@ -109,17 +95,12 @@ namespace System.DirectoryServices.Protocols
 
         public DirectoryResponse SendRequest(DirectoryRequest request)
         {
-            return SendRequest(request, Timeout);
-        }
-
-        public DirectoryResponse SendRequest(DirectoryRequest request, TimeSpan requestTimeout)
-        {
             var searchRequest = request as SearchRequest;
             if (searchRequest == null) throw new NotSupportedException("Only search requests are supported here.");
-            if (!bound && AutoBind) Bind();
+            if (!bound) Bind();
             else Connect();
 
-            var constraints = new N.LdapSearchConstraints {MaxResults = 0, BatchSize = 0, ReferralFollowing = false, TimeLimit = (int) requestTimeout.TotalMilliseconds};
+            var constraints = new N.LdapSearchConstraints {MaxResults = 0, BatchSize = 0, ReferralFollowing = false, TimeLimit = 30000};
             var controls = request.Controls.Cast<DirectoryControl>()
                 .Select(control => new N.LdapControl(control.Type, control.IsCritical, Copy<sbyte>(control.GetValue()))).ToArray();
             if (controls.Length > 0) constraints.setControls(controls);
@@ -147,9 +128,9 @@ namespace System.DirectoryServices.Protocols
             if (done == null) throw new LdapException(81, ErrorMessages.For(81));
 
             var responseControls = (done.Controls ?? new N.LdapControl[0]).Select(ToControl).ToArray();
-            var response = new SearchResponse((ResultCode) done.ResultCode, string.IsNullOrEmpty(done.ErrorMessage) ? null : done.ErrorMessage,
-                done.MatchedDN, responseControls, new SearchResultEntryCollection(entries));
-            if (done.ResultCode != 0) throw new DirectoryOperationException(response);
+            var response = new SearchResponse(string.IsNullOrEmpty(done.ErrorMessage) ? null : done.ErrorMessage,
+                responseControls, new SearchResultEntryCollection(entries));
+            if (done.ResultCode != 0) throw new DirectoryOperationException(ErrorMessages.For(done.ResultCode));
             return response;
         }
 
@@ -193,16 +174,16 @@ namespace System.DirectoryServices.Protocols
                 connection.SecureSocketLayer = SessionOptions.SecureSocketLayer;
                 connection.Connect(server, port);
             }
-            catch (N.LdapException e)
+            catch (N.LdapException)
             {
-                throw new LdapException(81, ErrorMessages.For(81), e.LdapErrorMessage ?? e.Message);
+                throw new LdapException(81, ErrorMessages.For(81));
             }
         }
 
         private static LdapException Translate(N.LdapException e)
         {
             var code = e.ResultCode == N.LdapException.CONNECT_ERROR ? 81 : e.ResultCode;
-            return new LdapException(code, ErrorMessages.For(code), e.LdapErrorMessage);
+            return new LdapException(code, ErrorMessages.For(code));
         }
 
         private static SearchResultEntry ToEntry(N.LdapEntry entry)
@@ -230,7 +211,7 @@ namespace System.DirectoryServices.Protocols
             var value = Copy<byte>(control.getValue());
             return control.ID == "1.2.840.113556.1.4.319"
                 ? new PageResultResponseControl(control.Critical, value)
-                : new DirectoryControl(control.ID, value, control.Critical, true);
+                : new DirectoryControl(control.ID, value, control.Critical);
         }
     }
 }

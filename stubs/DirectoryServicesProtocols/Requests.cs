@@ -5,15 +5,15 @@ using System.Collections.Specialized;
 
 namespace System.DirectoryServices.Protocols
 {
-    public enum AuthType { Anonymous = 0, Basic = 1, Negotiate = 2, Ntlm = 3, Digest = 4, Sicily = 5, Dpa = 6, Msn = 7, External = 8, Kerberos = 9 }
+    public enum AuthType { Anonymous = 0, Basic = 1, Negotiate = 2 }
 
     public enum SearchScope { Base = 0, OneLevel = 1, Subtree = 2 }
 
     [Flags]
-    public enum SearchOption { DomainScope = 1, PhantomRoot = 2 }
+    public enum SearchOption { DomainScope = 1 }
 
     [Flags]
-    public enum SecurityMasks { None = 0, Owner = 1, Group = 2, Dacl = 4, Sacl = 8 }
+    public enum SecurityMasks { Owner = 1 }
 
     public abstract class DirectoryRequest
     {
@@ -42,25 +42,21 @@ namespace System.DirectoryServices.Protocols
         public SearchScope Scope { get; set; } = SearchScope.Subtree;
 
         public StringCollection Attributes { get; } = new StringCollection();
-
-        public int SizeLimit { get; set; }
     }
 
     public class DirectoryControl
     {
         private readonly byte[] value;
 
-        public DirectoryControl(string type, byte[] value, bool isCritical, bool serverSide)
+        public DirectoryControl(string type, byte[] value, bool isCritical)
         {
             Type = type;
             this.value = value;
             IsCritical = isCritical;
-            ServerSide = serverSide;
         }
 
         public string Type { get; }
         public bool IsCritical { get; set; }
-        public bool ServerSide { get; set; }
 
         public virtual byte[] GetValue()
         {
@@ -70,44 +66,19 @@ namespace System.DirectoryServices.Protocols
 
     public class DirectoryControlCollection : CollectionBase
     {
-        public DirectoryControl this[int index]
-        {
-            get { return (DirectoryControl) List[index]; }
-            set { List[index] = value; }
-        }
-
         public int Add(DirectoryControl control)
         {
             if (control == null) throw new ArgumentNullException("control");
             return List.Add(control);
-        }
-
-        public bool Contains(DirectoryControl value)
-        {
-            return List.Contains(value);
-        }
-
-        public void Remove(DirectoryControl value)
-        {
-            List.Remove(value);
         }
     }
 
     /// <summary>Simple paged results control (RFC 2696): realSearchControlValue ::= SEQUENCE { size INTEGER, cookie OCTET STRING }.</summary>
     public class PageResultRequestControl : DirectoryControl
     {
-        public PageResultRequestControl() : this(512)
-        {
-        }
-
-        public PageResultRequestControl(int pageSize) : base("1.2.840.113556.1.4.319", null, true, true)
+        public PageResultRequestControl(int pageSize) : base("1.2.840.113556.1.4.319", null, true)
         {
             PageSize = pageSize;
-        }
-
-        public PageResultRequestControl(byte[] cookie) : this()
-        {
-            Cookie = cookie;
         }
 
         public int PageSize { get; set; }
@@ -122,27 +93,21 @@ namespace System.DirectoryServices.Protocols
 
     public class PageResultResponseControl : DirectoryControl
     {
-        internal PageResultResponseControl(bool isCritical, byte[] value) : base("1.2.840.113556.1.4.319", value, isCritical, true)
+        internal PageResultResponseControl(bool isCritical, byte[] value) : base("1.2.840.113556.1.4.319", value, isCritical)
         {
             var reader = new Ber.Reader(value);
             reader.Enter(0x30);
-            TotalCount = (int) reader.ReadInteger();
+            reader.ReadInteger();
             Cookie = reader.Read(0x04);
         }
 
         public byte[] Cookie { get; }
-
-        public int TotalCount { get; }
     }
 
     /// <summary>Active Directory's search options control (LDAP_SERVER_SEARCH_OPTIONS_OID): SEQUENCE { flags INTEGER }.</summary>
     public class SearchOptionsControl : DirectoryControl
     {
-        public SearchOptionsControl() : this(SearchOption.DomainScope)
-        {
-        }
-
-        public SearchOptionsControl(SearchOption flags) : base("1.2.840.113556.1.4.1340", null, true, true)
+        public SearchOptionsControl(SearchOption flags) : base("1.2.840.113556.1.4.1340", null, true)
         {
             SearchOption = flags;
         }
@@ -158,11 +123,7 @@ namespace System.DirectoryServices.Protocols
     /// <summary>Active Directory's security descriptor flags control (LDAP_SERVER_SD_FLAGS_OID): SEQUENCE { flags INTEGER }.</summary>
     public class SecurityDescriptorFlagControl : DirectoryControl
     {
-        public SecurityDescriptorFlagControl() : this(SecurityMasks.None)
-        {
-        }
-
-        public SecurityDescriptorFlagControl(SecurityMasks masks) : base("1.2.840.113556.1.4.801", null, true, true)
+        public SecurityDescriptorFlagControl(SecurityMasks masks) : base("1.2.840.113556.1.4.801", null, true)
         {
             SecurityMasks = masks;
         }

@@ -7,40 +7,24 @@ using System.Text;
 
 namespace System.DirectoryServices.Protocols
 {
-    public enum ResultCode
-    {
-        Success = 0, OperationsError = 1, ProtocolError = 2, TimeLimitExceeded = 3, SizeLimitExceeded = 4,
-        AuthMethodNotSupported = 7, StrongAuthRequired = 8, Referral = 10, AdminLimitExceeded = 11,
-        UnavailableCriticalExtension = 12, ConfidentialityRequired = 13, NoSuchAttribute = 16,
-        UndefinedAttributeType = 17, InappropriateMatching = 18, ConstraintViolation = 19,
-        InvalidAttributeSyntax = 21, NoSuchObject = 32, InvalidDNSyntax = 34, InappropriateAuthentication = 48,
-        InsufficientAccessRights = 50, Busy = 51, Unavailable = 52, UnwillingToPerform = 53, Other = 80
-    }
-
     public abstract class DirectoryResponse
     {
-        internal DirectoryResponse(ResultCode resultCode, string errorMessage, string matchedDN, DirectoryControl[] controls)
+        internal DirectoryResponse(string errorMessage, DirectoryControl[] controls)
         {
-            ResultCode = resultCode;
             ErrorMessage = errorMessage;
-            MatchedDN = matchedDN;
             Controls = controls;
         }
 
-        public ResultCode ResultCode { get; }
-
         /// <summary>The server's diagnostic message; null when it sent none.</summary>
         public string ErrorMessage { get; }
-
-        public string MatchedDN { get; }
 
         public DirectoryControl[] Controls { get; }
     }
 
     public class SearchResponse : DirectoryResponse
     {
-        internal SearchResponse(ResultCode resultCode, string errorMessage, string matchedDN, DirectoryControl[] controls, SearchResultEntryCollection entries)
-            : base(resultCode, errorMessage, matchedDN, controls)
+        internal SearchResponse(string errorMessage, DirectoryControl[] controls, SearchResultEntryCollection entries)
+            : base(errorMessage, controls)
         {
             Entries = entries;
         }
@@ -58,11 +42,6 @@ namespace System.DirectoryServices.Protocols
         public SearchResultEntry this[int index]
         {
             get { return (SearchResultEntry) InnerList[index]; }
-        }
-
-        public bool Contains(SearchResultEntry value)
-        {
-            return InnerList.Contains(value);
         }
     }
 
@@ -122,10 +101,6 @@ namespace System.DirectoryServices.Protocols
     {
         private static readonly UTF8Encoding StrictUtf8 = new UTF8Encoding(false, true);
 
-        public DirectoryAttribute()
-        {
-        }
-
         public DirectoryAttribute(string name, params object[] values)
         {
             Name = name;
@@ -137,16 +112,6 @@ namespace System.DirectoryServices.Protocols
         public object this[int index]
         {
             get { return List[index]; }
-        }
-
-        public int Add(string value)
-        {
-            return List.Add(value);
-        }
-
-        public int Add(byte[] value)
-        {
-            return List.Add(value);
         }
 
         /// <summary>All values as <paramref name="valuesType"/>: typeof(string) or typeof(byte[]).</summary>
@@ -174,15 +139,7 @@ namespace System.DirectoryServices.Protocols
 
     public class DirectoryException : Exception
     {
-        public DirectoryException()
-        {
-        }
-
         public DirectoryException(string message) : base(message)
-        {
-        }
-
-        public DirectoryException(string message, Exception inner) : base(message, inner)
         {
         }
     }
@@ -190,15 +147,7 @@ namespace System.DirectoryServices.Protocols
     /// <summary>A failure of the connection or bind; ErrorCode is the LDAP result (or client error) code.</summary>
     public class LdapException : DirectoryException
     {
-        public LdapException()
-        {
-        }
-
         public LdapException(string message) : base(message)
-        {
-        }
-
-        public LdapException(int errorCode) : this(errorCode, ErrorMessages.For(errorCode))
         {
         }
 
@@ -207,37 +156,15 @@ namespace System.DirectoryServices.Protocols
             ErrorCode = errorCode;
         }
 
-        public LdapException(int errorCode, string message, string serverErrorMessage) : this(errorCode, message)
-        {
-            ServerErrorMessage = serverErrorMessage;
-        }
-
         public int ErrorCode { get; }
-
-        public string ServerErrorMessage { get; }
     }
 
-    /// <summary>A request the server answered with a result other than success; Response holds its answer.</summary>
+    /// <summary>A request the server answered with a result other than success.</summary>
     public class DirectoryOperationException : DirectoryException
     {
-        public DirectoryOperationException()
-        {
-        }
-
         public DirectoryOperationException(string message) : base(message)
         {
         }
-
-        public DirectoryOperationException(DirectoryResponse response) : this(response, ErrorMessages.For((int) response.ResultCode))
-        {
-        }
-
-        public DirectoryOperationException(DirectoryResponse response, string message) : base(message)
-        {
-            Response = response;
-        }
-
-        public DirectoryResponse Response { get; }
     }
 
     /// <summary>The messages .NET gives for LDAP result codes and client errors.</summary>

@@ -11,8 +11,6 @@ namespace Microsoft.SqlServer.Dts.Pipeline
 {
     public enum ComponentType
     {
-        Transform = 0,
-        Destination = 1,
         SourceAdapter = 2
     }
 
@@ -100,8 +98,6 @@ namespace Microsoft.SqlServer.Dts.Pipeline
 
         /// <summary>Every row added; a null cell is a NULL.</summary>
         public List<object[]> Rows { get; } = new List<object[]>();
-        public int RowCount { get { return Rows.Count; } }
-        public int ColumnCount { get { return types.Length; } }
         public bool EndOfRowset { get; private set; }
 
         private object[] CurrentRow
@@ -121,13 +117,10 @@ namespace Microsoft.SqlServer.Dts.Pipeline
 
         public object this[int columnIndex]
         {
-            get { return CurrentRow[columnIndex]; }
             set { CurrentRow[columnIndex] = value == null ? null : Convert(columnIndex, value); }
         }
 
         public void SetNull(int columnIndex) { CurrentRow[columnIndex] = null; }
-
-        public bool IsNull(int columnIndex) { return CurrentRow[columnIndex] == null; }
 
         public void SetEndOfRowset() { EndOfRowset = true; }
 

@@ -15,8 +15,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
     {
         VS_ISVALID = 0,
         VS_ISBROKEN = 1,
-        VS_NEEDSNEWMETADATA = 2,
-        VS_ISCORRUPT = 3
+        VS_NEEDSNEWMETADATA = 2
     }
 
     /// <summary>
@@ -24,7 +23,6 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
     /// </summary>
     public enum DTSCustomPropertyExpressionType
     {
-        CPET_NONE = 0,
         CPET_NOTIFY = 1,
         DCPET_CDATA = 2
     }
@@ -49,7 +47,6 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
     public interface IDTSCustomProperty100
     {
-        int ID { get; }
         string Name { get; set; }
         string Description { get; set; }
         bool EncryptionRequired { get; set; }
@@ -92,15 +89,11 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
         int LineageID { get; set; }
         DataType DataType { get; }
         int Length { get; }
-        int Precision { get; }
-        int Scale { get; }
-        int CodePage { get; }
         void SetDataTypeProperties(DataType eDataType, int lLength, int lPrecision, int lScale, int lCodePage);
     }
 
-    public interface IDTSRuntimeConnectionCollection100 : IEnumerable
+    public interface IDTSRuntimeConnectionCollection100
     {
-        int Count { get; }
         void RemoveAll();
     }
 
@@ -166,7 +159,6 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
     internal class CustomProperty : IDTSCustomProperty100
     {
-        public int ID { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
         public bool EncryptionRequired { get; set; }
@@ -177,11 +169,10 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
     internal class CustomPropertyCollection : NamedCollection<IDTSCustomProperty100>, IDTSCustomPropertyCollection100
     {
-        private readonly ComponentMetaData100 owner;
-        public CustomPropertyCollection(ComponentMetaData100 owner) : base(p => p.Name, p => p.ID) { this.owner = owner; }
+        public CustomPropertyCollection() : base(p => p.Name, p => 0) { }
         public IDTSCustomProperty100 New()
         {
-            var property = new CustomProperty { ID = owner.NextID() };
+            var property = new CustomProperty();
             Items.Add(property);
             return property;
         }
@@ -194,17 +185,11 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
         public int LineageID { get; set; }
         public DataType DataType { get; private set; }
         public int Length { get; private set; }
-        public int Precision { get; private set; }
-        public int Scale { get; private set; }
-        public int CodePage { get; private set; }
 
         public void SetDataTypeProperties(DataType eDataType, int lLength, int lPrecision, int lScale, int lCodePage)
         {
             DataType = eDataType;
             Length = lLength;
-            Precision = lPrecision;
-            Scale = lScale;
-            CodePage = lCodePage;
         }
     }
 
@@ -267,7 +252,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
         {
             this.component = component;
             Name = name;
-            CustomPropertyCollection = new CustomPropertyCollection(this);
+            CustomPropertyCollection = new CustomPropertyCollection();
             OutputCollection = new OutputCollection(this);
             RuntimeConnectionCollection = new RuntimeConnectionCollection();
             component.ComponentMetaData = this;
@@ -295,7 +280,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
         internal void RemoveAllOutputsAndCustomProperties()
         {
-            CustomPropertyCollection = new CustomPropertyCollection(this);
+            CustomPropertyCollection = new CustomPropertyCollection();
             OutputCollection = new OutputCollection(this);
         }
     }

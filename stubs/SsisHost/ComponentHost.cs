@@ -51,6 +51,9 @@ namespace SsisHost
         public List<string> Errors { get { return MetaData.Errors; } }
         /// <summary>The last validation's answer; VS_ISBROKEN when Validate threw.</summary>
         public DTSValidationStatus? Status { get; private set; }
+
+        /// <summary>The first answer of the last Validate, before any ReinitializeMetaData.</summary>
+        public DTSValidationStatus? FirstStatus { get; private set; }
         /// <summary>One buffer per output, filled by Run.</summary>
         public PipelineBuffer[] Buffers { get; private set; }
         /// <summary>The first output's rows after Run (a null cell is a NULL).</summary>
@@ -100,7 +103,7 @@ namespace SsisHost
         /// </summary>
         public DTSValidationStatus Validate()
         {
-            Status = ValidateOnce();
+            Status = FirstStatus = ValidateOnce();
             if (Status == DTSValidationStatus.VS_NEEDSNEWMETADATA && Try(DesignTime.ReinitializeMetaData))
                 Status = ValidateOnce();
             return Status.Value;
@@ -177,7 +180,9 @@ namespace SsisHost
             foreach (IDTSCustomProperty100 property in host.MetaData.CustomPropertyCollection)
                 output.WriteLine("  {0} = {1}", property.Name, property.Value is string[] ? string.Join(",", (string[])property.Value) : Format(property.Value));
 
-            output.WriteLine("Validation: " + host.Validate());
+            var status = host.Validate();
+            if (host.FirstStatus != status) output.WriteLine("Validation: " + host.FirstStatus + ", then ReinitializeMetaData");
+            output.WriteLine("Validation: " + status);
             foreach (var columnType in columnTypes) host.SetColumnType(columnType.Item1, columnType.Item2, columnType.Item3);
             var ran = host.Run();
             foreach (var error in host.Errors) output.WriteLine("Error: " + error);

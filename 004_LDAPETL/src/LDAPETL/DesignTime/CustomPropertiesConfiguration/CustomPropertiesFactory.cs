@@ -20,6 +20,15 @@ namespace LDAPETL.DesignTime.CustomPropertiesConfiguration
             customProperties = new CustomProperties().GetCustomProperties;
         }
 
+        /// <summary>
+        /// Creates the given properties instead of the declared list.
+        /// </summary>
+        public CustomPropertiesFactory(IDTSComponentMetaData100 componentMetaData, IEnumerable<CustomPropertyInfo> customProperties)
+        {
+            this.componentMetaData = componentMetaData;
+            this.customProperties = customProperties;
+        }
+
         [CLSCompliant(false)]
         public void AddCustomProperties()
         {
