@@ -9,7 +9,7 @@ SUDO=""
 # slapd's package would otherwise ask for an admin password; the stand-in brings its own configuration.
 echo "slapd slapd/no_configuration boolean true" | $SUDO debconf-set-selections
 $SUDO env DEBIAN_FRONTEND=noninteractive apt-get update
-$SUDO env DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends \
+$SUDO env DEBIAN_FRONTEND=noninteractive apt-get install -y \
     mono-devel libmono-system-windows-forms4.0-cil libmono-ldap4.0-cil slapd ldap-utils xvfb xauth
 # The stand-in starts its own slapd on a port it is given: a packaged slapd service must not hold one.
 if command -v service >/dev/null 2>&1; then $SUDO service slapd stop >/dev/null 2>&1 || true; fi
