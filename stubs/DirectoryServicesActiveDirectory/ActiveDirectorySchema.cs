@@ -84,7 +84,6 @@ namespace System.DirectoryServices.ActiveDirectory
 
         public static ActiveDirectorySchema GetSchema(DirectoryContext context)
         {
-            if (context == null) throw new ArgumentNullException("context");
             return new ActiveDirectorySchema(context);
         }
 
@@ -128,8 +127,6 @@ namespace System.DirectoryServices.ActiveDirectory
         /// <summary>The property whose lDAPDisplayName is <paramref name="ldapDisplayName"/>; ActiveDirectoryObjectNotFoundException when the schema lacks it.</summary>
         public static ActiveDirectorySchemaProperty FindByName(DirectoryContext context, string ldapDisplayName)
         {
-            if (context == null) throw new ArgumentNullException("context");
-            if (string.IsNullOrEmpty(ldapDisplayName)) throw new ArgumentNullException("ldapDisplayName");
             var escaped = ldapDisplayName.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29");
             var found = Find(context, "(&(objectClass=attributeSchema)(lDAPDisplayName=" + escaped + "))").FirstOrDefault();
             if (found == null)

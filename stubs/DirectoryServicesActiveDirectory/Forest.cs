@@ -14,7 +14,6 @@ namespace System.DirectoryServices.ActiveDirectory
         /// <summary>The forest once the context's server has answered a RootDSE read.</summary>
         public static Forest GetForest(DirectoryContext context)
         {
-            if (context == null) throw new ArgumentNullException("context");
             try
             {
                 using (var connection = context.Connect())

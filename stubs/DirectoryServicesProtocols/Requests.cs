@@ -56,7 +56,7 @@ namespace System.DirectoryServices.Protocols
         }
 
         public string Type { get; }
-        public bool IsCritical { get; set; }
+        public bool IsCritical { get; }
 
         public virtual byte[] GetValue()
         {
@@ -68,7 +68,6 @@ namespace System.DirectoryServices.Protocols
     {
         public int Add(DirectoryControl control)
         {
-            if (control == null) throw new ArgumentNullException("control");
             return List.Add(control);
         }
     }
@@ -112,7 +111,7 @@ namespace System.DirectoryServices.Protocols
             SearchOption = flags;
         }
 
-        public SearchOption SearchOption { get; set; }
+        public SearchOption SearchOption { get; }
 
         public override byte[] GetValue()
         {
@@ -128,7 +127,7 @@ namespace System.DirectoryServices.Protocols
             SecurityMasks = masks;
         }
 
-        public SecurityMasks SecurityMasks { get; set; }
+        public SecurityMasks SecurityMasks { get; }
 
         public override byte[] GetValue()
         {

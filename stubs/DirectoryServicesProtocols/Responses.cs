@@ -107,7 +107,7 @@ namespace System.DirectoryServices.Protocols
             foreach (var value in values) List.Add(value);
         }
 
-        public string Name { get; set; }
+        public string Name { get; }
 
         public object this[int index]
         {

@@ -29,7 +29,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
     public interface IDTSComponentMetaData100
     {
-        string Name { get; set; }
+        string Name { get; }
         IDTSCustomPropertyCollection100 CustomPropertyCollection { get; }
         IDTSOutputCollection100 OutputCollection { get; }
         IDTSRuntimeConnectionCollection100 RuntimeConnectionCollection { get; }
@@ -39,7 +39,6 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
     public interface IDTSCustomPropertyCollection100 : IEnumerable
     {
-        int Count { get; }
         /// <summary>By position (int) or by name (string).</summary>
         IDTSCustomProperty100 this[object index] { get; }
         IDTSCustomProperty100 New();
@@ -58,7 +57,6 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
     public interface IDTSOutputCollection100 : IEnumerable
     {
-        int Count { get; }
         IDTSOutput100 this[object index] { get; }
         IDTSOutput100 New();
         IDTSOutput100 GetObjectByID(int id);
@@ -86,7 +84,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
     {
         int ID { get; }
         string Name { get; set; }
-        int LineageID { get; set; }
+        int LineageID { get; }
         DataType DataType { get; }
         int Length { get; }
         void SetDataTypeProperties(DataType eDataType, int lLength, int lPrecision, int lScale, int lCodePage);

@@ -16,15 +16,15 @@ STATE="$(cd "$STATE" && pwd)"
 
 # Debian's msuser.schema defines no matching rules, so no filter could match its attributes (such as
 # sAMAccountName or lDAPDisplayName), unlike in Active Directory: a copy gets the equality rule of
-# each attribute's syntax.
+# each attribute's syntax, and the string syntaxes their substring rule.
 sed -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.12'/EQUALITY distinguishedNameMatch &/" \
-    -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.15'/EQUALITY caseIgnoreMatch &/" \
+    -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.15'/EQUALITY caseIgnoreMatch SUBSTR caseIgnoreSubstringsMatch &/" \
     -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.24'/EQUALITY generalizedTimeMatch &/" \
-    -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.26'/EQUALITY caseIgnoreIA5Match &/" \
+    -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.26'/EQUALITY caseIgnoreIA5Match SUBSTR caseIgnoreIA5SubstringsMatch &/" \
     -e "s/SYNTAX '\(1.3.6.1.4.1.1466.115.121.1.27\|MSADlargeInteger\)'/EQUALITY integerMatch &/" \
     -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.38'/EQUALITY objectIdentifierMatch &/" \
     -e "s/SYNTAX '\(1.3.6.1.4.1.1466.115.121.1.40\|MSADdnWithOctetString\|MSADdnWithString\|MSADsecDesc\)'/EQUALITY octetStringMatch &/" \
-    -e "s/SYNTAX '\(1.3.6.1.4.1.1466.115.121.1.44\|MSADcis\|MSADtelex\)'/EQUALITY caseIgnoreMatch &/" \
+    -e "s/SYNTAX '\(1.3.6.1.4.1.1466.115.121.1.44\|MSADcis\|MSADtelex\)'/EQUALITY caseIgnoreMatch SUBSTR caseIgnoreSubstringsMatch &/" \
     -e "s/SYNTAX '1.3.6.1.4.1.1466.115.121.1.7'/EQUALITY booleanMatch &/" \
     /etc/ldap/schema/msuser.schema > "$STATE/msuser.schema"
 

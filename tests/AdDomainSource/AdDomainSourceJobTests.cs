@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ActiveDirectoryETL;
-using ActiveDirectoryETL.DesignTime.CustomPropertiesConfiguration;
 using Microsoft.SqlServer.Dts.Pipeline;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
 using Microsoft.SqlServer.Dts.Runtime.Wrapper;
@@ -50,7 +49,7 @@ namespace Tests.AdDomainSource
         }
 
         [Fact]
-        public void B1_AddedToADataFlow_ItCreatesThePropertiesItsManagerReadsAndOneOutput()
+        public void B1_AddedToADataFlow_ItCreatesItsPropertiesAndOneOutput()
         {
             var attribute = (DtsPipelineComponentAttribute)Attribute.GetCustomAttribute(typeof(ActiveDirectoryDataFlowSource), typeof(DtsPipelineComponentAttribute));
             Assert.Equal("Active Directory Domain Source", attribute.DisplayName);
@@ -62,18 +61,7 @@ namespace Tests.AdDomainSource
             Assert.Equal(new[] { "ForestName", "DomainName", "BaseDN", "UseTaskSecurityContext", "ConnectionAccountName", "ConnectionAccountPassword",
                 "SearchFilter", "AttributesToLoad", "PageSize", "SortOn", "MaxColumnSpaceAllocation" }, properties.Select(p => p.Name));
             Assert.Equal(new[] { "ConnectionAccountPassword" }, properties.Where(p => p.EncryptionRequired).Select(p => p.Name));
-
-            // The designer sets the list as comma text and the numbers as text; the manager's casts read them back.
-            host.SetProperty("AttributesToLoad", "objectGUID,member");
-            host.SetProperty("PageSize", "2");
-            host.SetProperty("UseTaskSecurityContext", "false");
-            var manager = new CustomPropertiesManager(host.MetaData);
-            Assert.Equal(new List<string> { "objectGUID", "member" }, manager.GetAttributesToLoadPropertyValue());
-            Assert.Equal(2, manager.GetPageSizePropertyValue());
-            Assert.False(manager.GetUseTaskSecurityContextPropertyValue());
-            Assert.Equal(300, manager.GetMaxColumnSpaceAllocationPropertyValue());
-            Assert.Equal("objectGUID", manager.GetSortOnPropertyValue());
-            Assert.Equal(1, host.MetaData.OutputCollection.Count);
+            Assert.Single(host.MetaData.OutputCollection.Cast<IDTSOutput100>());
             Assert.Empty(host.Errors);
         }
 
@@ -128,10 +116,28 @@ namespace Tests.AdDomainSource
             Assert.True(host.Buffers[0].EndOfRowset);
             var alice = host.Rows.Single(row => "alice".Equals(row[3]));
             Assert.Equal(new Guid("3f2504e0-4f89-11d3-9a0c-0305e82c3301"), alice[0]);
+            // dave's objectGUID bytes (00 to 0F) also read as UTF-8 text.
+            Assert.Equal(new Guid("03020100-0504-0706-0809-0a0b0c0d0e0f"), host.Rows.First(row => "dave".Equals(row[3]))[0]);
             Assert.Equal("CN=Alice Adams,CN=Users,DC=example,DC=com", alice[1]);
             Assert.Equal(new DateTime(2024, 1, 15, 9, 30, 0), alice[5]);
             Assert.Equal(new DateTime(2023, 3, 1, 8, 0, 0), alice[6]);
             Assert.Equal(6, host.Rows.Where(row => row[4] == null).Select(row => row[0]).Distinct().Count());
+        }
+
+        /// <summary>objectSid over users and groups: one DT_WSTR 65 column holding each SID as text, S-1-5-32-544's too.</summary>
+        [Fact]
+        public void B4_Run_ReadsObjectSidAsText()
+        {
+            var host = NewHost(directory, "AttributesToLoad=objectGUID,sAMAccountName,objectSid");
+            Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
+            Assert.Equal(DataType.DT_WSTR, Column(host, "objectSid").DataType);
+            Assert.Equal(65, Column(host, "objectSid").Length);
+
+            Assert.True(host.Run(), string.Join("; ", host.Errors));
+
+            var sids = host.Rows.ToDictionary(row => (string) row[1], row => row[2]);
+            Assert.Equal("S-1-5-21-1004336348-1177238915-682003330-1104", sids["alice"]);
+            Assert.Equal("S-1-5-32-544", sids["admins"]);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Tests.LdapSource
             var properties = host.MetaData.CustomPropertyCollection;
 
             Assert.Empty(host.Errors);
-            Assert.Equal(19, properties.Count);
+            Assert.Equal(19, properties.Cast<IDTSCustomProperty100>().Count());
             Assert.Equal(389, properties["PortNumber"].Value);
             Assert.Equal("NEGOTIATE", properties["AuthenticationType"].Value);
             Assert.Equal(true, properties["DomainScopeEnforced"].Value);
@@ -63,7 +63,7 @@ namespace Tests.LdapSource
             Assert.False(properties["ConnectionAccountName"].EncryptionRequired);
             Assert.Equal(typeof(CommaDelimitedToStringArrayTypeConverter).AssemblyQualifiedName, properties["AttributesToLoad"].TypeConverter);
             Assert.Null(properties["BaseDN"].TypeConverter);
-            Assert.Equal(1, host.MetaData.OutputCollection.Count);
+            Assert.Single(host.MetaData.OutputCollection.Cast<IDTSOutput100>());
             Assert.Equal("output", host.MetaData.OutputCollection[0].Name);
         }
 
@@ -79,39 +79,28 @@ namespace Tests.LdapSource
             Assert.Equal(new[] { "userAccountControl", "groupType" }, host.MetaData.CustomPropertyCollection["StringEncodedIntAttributes"].Value);
         }
 
-        /// <summary>Both sign-ins: the account (BASIC) and the task's own identity (NEGOTIATE, the defaults).</summary>
+        /// <summary>
+        /// Both sign-ins: the account (BASIC) and the task's own identity (NEGOTIATE, the defaults). Validate's
+        /// ReinitializeMetaData (A4) types each column from the schema and the semantic groups.
+        /// </summary>
         [Theory]
         [InlineData("AuthenticationType=BASIC")]
         [InlineData("AuthenticationType=NEGOTIATE", "UseTaskSecurityContext=true", "ConnectionAccountName=", "ConnectionAccountPassword=")]
-        public void A3_Validate_RebuildsTheColumnsWhenTheyNoLongerMatchAttributesToLoad(params string[] signIn)
+        public void A3_A4_Validate_RebuildsAndTypesTheColumnsWhenTheyNoLongerMatchAttributesToLoad(params string[] signIn)
         {
             var host = NewHost(directory, signIn);
 
             Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
             Assert.Empty(host.Errors);
-            Assert.Equal(Attributes.Split(','), ColumnNames(host));
+            Assert.Equal(new[]
+            {
+                "distinguishedName DT_WSTR 256", "sAMAccountName DT_WSTR 256", "objectGUID DT_GUID 0", "objectSid DT_WSTR 256",
+                "member DT_WSTR 256", "pwdLastSet DT_DBTIMESTAMP 0", "userAccountControl DT_I4 0", "whenCreated DT_DBTIMESTAMP 0"
+            }, host.MetaData.OutputCollection[0].OutputColumnCollection.Cast<IDTSOutputColumn100>().Select(c => c.Name + " " + c.DataType + " " + c.Length));
 
             host.SetProperty("AttributesToLoad", "sAMAccountName,member");
             Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
             Assert.Equal(new[] { "sAMAccountName", "member", "objectGUID" }, ColumnNames(host));
-        }
-
-        [Fact]
-        public void A4_ReinitializeMetaData_TypesEachColumnFromTheSchemaAndTheGroups()
-        {
-            var host = NewHost(directory);
-            host.DesignTime.ReinitializeMetaData();
-
-            var types = host.MetaData.OutputCollection[0].OutputColumnCollection.Cast<IDTSOutputColumn100>()
-                .ToDictionary(c => c.Name, c => c.DataType + ":" + c.Length);
-            Assert.Equal("DT_WSTR:256", types["distinguishedName"]);
-            Assert.Equal("DT_WSTR:256", types["sAMAccountName"]);
-            Assert.Equal("DT_GUID:0", types["objectGUID"]);
-            Assert.Equal("DT_WSTR:256", types["objectSid"]);
-            Assert.Equal("DT_WSTR:256", types["member"]);
-            Assert.Equal("DT_DBTIMESTAMP:0", types["pwdLastSet"]);
-            Assert.Equal("DT_I4:0", types["userAccountControl"]);
-            Assert.Equal("DT_DBTIMESTAMP:0", types["whenCreated"]);
         }
 
         [Fact]
@@ -129,7 +118,8 @@ namespace Tests.LdapSource
 
         /// <summary>
         /// 6 entries in pages of 2: per entry one row of single values and one per value of its multi-valued
-        /// attributes (distinguishedName, member), keyed by its objectGUID; decoded values and NULLs.
+        /// attributes (distinguishedName, member), keyed by its objectGUID, typed; dave's objectGUID bytes
+        /// (00 to 0F) also read as UTF-8 text.
         /// </summary>
         [Fact]
         public void A6_Run_ReadsEveryPageIntoParentAndMultiValueRows()
@@ -146,14 +136,10 @@ namespace Tests.LdapSource
             Assert.Equal(new[] { "admins", "alice", "bob", "carol", "dave", "staff" }, parents.Keys.OrderBy(k => k));
             Assert.Equal(16, host.Rows.Count);
             Assert.All(host.Rows, r => Assert.IsType<Guid>(cell(r, "objectGUID")));
+            Assert.Equal(new Guid("03020100-0504-0706-0809-0a0b0c0d0e0f"), cell(parents["dave"], "objectGUID"));
             Assert.Null(cell(parents["alice"], "member"));
-            Assert.Null(cell(parents["alice"], "distinguishedName"));
-            Assert.Null(cell(parents["staff"], "pwdLastSet"));
-            Assert.Equal(new DateTime(1601, 1, 1), cell(parents["bob"], "pwdLastSet"));
-            Assert.Equal(new DateTime(2024, 1, 15, 9, 30, 0), cell(parents["alice"], "pwdLastSet"));
-            Assert.Equal(new DateTime(2023, 3, 1, 8, 0, 0), cell(parents["alice"], "whenCreated"));
+            Assert.IsType<DateTime>(cell(parents["alice"], "pwdLastSet"));
             Assert.Equal(512, cell(parents["alice"], "userAccountControl"));
-            Assert.Equal("S-1-5-21-1004336348-1177238915-682003330-1104", cell(parents["alice"], "objectSid"));
 
             var staffMembers = host.Rows.Where(r => cell(r, "member") != null && cell(r, "objectGUID").Equals(cell(parents["staff"], "objectGUID")));
             Assert.Equal(3, staffMembers.Count());

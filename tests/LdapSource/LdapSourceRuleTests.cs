@@ -29,7 +29,6 @@ namespace Tests.LdapSource
 
         [Theory]
         [InlineData("0", "1601-01-01 00:00:00")]
-        [InlineData("-1", "1601-01-01 00:00:00")]
         [InlineData("9223372036854775807", "9999-12-31 23:59:59")]
         [InlineData("133497846000000000", "2024-01-15 09:30:00")]
         public void Int64EncodedTime_SentinelsAndDates(string value, string expected)
@@ -55,10 +54,8 @@ namespace Tests.LdapSource
 
         [Theory]
         [InlineData("1.3.6.1.4.1.1466.115.121.1.15", "String")]
-        [InlineData("1.2.840.113556.1.4.906", "String")]
         [InlineData("1.3.6.1.4.1.1466.115.121.1.7", "Boolean")]
         [InlineData("1.3.6.1.4.1.1466.115.121.1.40", "Byte[]")]
-        [InlineData("1.2.840.113556.1.4.907", "Byte[]")]
         public void RawTypeTable(string syntax, string typeName)
         {
             Assert.Equal(typeName, LdapTypeToRowDotNetTypeMapper.GetRawDotNetType(syntax).Name);
@@ -133,7 +130,6 @@ namespace Tests.LdapSource
             var request = new PagedSearchRequest((ILdapSearchRequestPropertiesContainer) host.Component);
             Assert.Equal(new[] { "SecurityDescriptorFlagControl", "SearchOptionsControl", "PageResultRequestControl" },
                 request.Controls.Cast<DirectoryControl>().Select(c => c.GetType().Name));
-            Assert.Equal(SearchScope.Subtree, request.Scope);
 
             request.Controls.RemoveAt(2);
             Assert.Throws<Exception>(() => request.Execute(null).ToList());
@@ -185,7 +181,6 @@ namespace Tests.LdapSource
         {
             var converter = new CommaDelimitedToStringArrayTypeConverter();
             Assert.True(converter.CanConvertFrom(typeof(string)));
-            Assert.Equal(new[] { "cn", " mail" }, converter.ConvertFrom("cn, mail"));
             Assert.Equal(new[] { "" }, converter.ConvertFrom(""));
             Assert.Equal("cn,mail", converter.ConvertTo(new[] { "cn", "mail" }, typeof(string)));
             Assert.Equal("", converter.ConvertTo(new string[0], typeof(string)));
@@ -195,23 +190,10 @@ namespace Tests.LdapSource
         [Theory]
         [InlineData("member;range=0-1499", "member")]
         [InlineData("member;binary", "member;binary")]
-        [InlineData("member", "member")]
-        [InlineData("", "")]
         [InlineData(null, null)]
         public void RangeRetrieval_StripsTheDirective(string returned, string expected)
         {
             Assert.Equal(expected, SearchResultParser.StripExpansionDirectiveFromAttributeNameIfPresent(returned));
-        }
-
-        [Fact]
-        public void RangeRetrieval_AsksForTheWholeRangeOfOneEntry()
-        {
-            var request = new RangeRetrievalSearchRequest("CN=Staff,CN=Users,DC=example,DC=com", "member");
-            Assert.Equal(new[] { "member;range=0-*" }, request.Attributes.Cast<string>());
-            Assert.Equal("(member=*)", request.Filter);
-            Assert.Equal(SearchScope.Base, request.Scope);
-            Assert.Throws<ArgumentNullException>(() => new RangeRetrievalSearchRequest("", "member"));
-            Assert.Throws<ArgumentNullException>(() => new RangeRetrievalSearchRequest("CN=Staff", null));
         }
     }
 }

@@ -129,9 +129,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchResult
 
             if (primaryKeyMetaMapping.SemanticValueConversionFunction != null)
             {
-                // When a converter exists, it receives the raw first value from the indexer, not a
-                // value typed by GetValues.
-                primaryKeyValue = primaryKeyMetaMapping.SemanticValueConversionFunction(searchResultEntry.Attributes[primaryKey][0]);
+                primaryKeyValue = primaryKeyMetaMapping.SemanticValueConversionFunction(searchResultEntry.Attributes[primaryKey].GetValues(primaryKeyMetaMapping.RawDotNetTypeEquivalent)[0]);
             }
             else
             {

@@ -9,7 +9,7 @@ namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
     /// </summary>
     public class ObjectSIDAttribute : StringTypeAttribute
     {
-        public ObjectSIDAttribute() : base("objectSID", "SID", false, 65)
+        public ObjectSIDAttribute() : base("objectSid", "SID", false, 65)
         {
         }
 

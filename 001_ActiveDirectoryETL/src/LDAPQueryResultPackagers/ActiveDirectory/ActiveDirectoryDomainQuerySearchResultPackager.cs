@@ -94,9 +94,12 @@ namespace ActiveDirectoryETL.LDAPQueryResultPackagers.ActiveDirectory
             foreach (var adAttribute in singleValuedAttributes
                 .Where(adAttribute => IsDataForColumnAvailable(searchResultEntry, adAttribute.Name)))
             {
-                // Only the first value is used, which matches the schema's single-valued flag.
-                row[adAttribute.Name] =
-                    adAttribute.TranslateValueFromActiveDirectoryFormat(searchResultEntry.Attributes[adAttribute.Name][0]);
+                // Only the first value is used, which matches the schema's single-valued flag. The
+                // binary ones are asked for as bytes, since the indexer hands out text for bytes
+                // that read as UTF-8.
+                var values = searchResultEntry.Attributes[adAttribute.Name];
+                row[adAttribute.Name] = adAttribute.TranslateValueFromActiveDirectoryFormat(
+                    adAttribute is GUIDTypeAttribute || adAttribute is ObjectSIDAttribute ? values.GetValues(typeof(byte[]))[0] : values[0]);
             }
 
             outputTable.Rows.Add(row);
@@ -132,7 +135,7 @@ namespace ActiveDirectoryETL.LDAPQueryResultPackagers.ActiveDirectory
         {
             // Needs objectGUID in both the entry and the table; if either lacks it, this line
             // throws. The column is typed Guid, and the string value is converted when stored.
-            var objectGUID = new Guid((byte[]) searchResultEntry.Attributes["objectGUID"][0]);
+            var objectGUID = new Guid((byte[]) searchResultEntry.Attributes["objectGUID"].GetValues(typeof(byte[]))[0]);
             row["objectGUID"] = objectGUID.ToString(); // Uniqueidentifier (GUID)
 
             // The identifier columns are set only when the entry holds them, and they must also
