@@ -40,7 +40,7 @@ namespace ActiveDirectoryETL
             new CustomPropertyInfo("UseTaskSecurityContext", "Specify whether the component should utilize the security context of the task", true, false, false),
             new CustomPropertyInfo("ConnectionAccountName", "Specify Active Directory Connection Account", string.Empty, false, false),
             new CustomPropertyInfo("ConnectionAccountPassword", "Specify password for the connection account", string.Empty, true, false),
-            new CustomPropertyInfo("SearchFilter", "Specify LDAP Search Filter", @"(&(!objectClass=computer)(|(objectClass=user)(objectClass=group)))", false, false),
+            new CustomPropertyInfo("SearchFilter", "Specify LDAP Search Filter", @"(&(!(objectClass=computer))(|(objectClass=user)(objectClass=group)))", false, false),
             new CustomPropertyInfo("AttributesToLoad", "Specify AD attributes to load, use ',' to provide multiple attributes. Note: objectSID is mandatory attribute",
                 new[] { "distinguishedName", "objectCategory", "objectGUID", "sAMAccountName", "displayName", "member" }, false, true),
             new CustomPropertyInfo("PageSize", "Specify Active Directory Query Page size", 1000, false, false),

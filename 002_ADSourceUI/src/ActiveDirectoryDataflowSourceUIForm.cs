@@ -521,7 +521,7 @@ namespace ADSourceUI
 
         private void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            e.Result = queryPreviewHelper.GeneratePreview((int) numericUpDownSearchResultLimit.Value);
+            e.Result = queryPreviewHelper.GeneratePreview((int) e.Argument);
         }
 
         private void BtnApplyClick(object sender, EventArgs e)
@@ -581,9 +581,8 @@ namespace ADSourceUI
         private void BtnPreviewQueryResultClick(object sender, EventArgs e)
         {
             btnPreviewQueryResult.Enabled = false;
-            // The limit is passed as the worker argument, but the DoWork handler reads the spinner
-            // again from the worker thread instead of using e.Argument. The button is disabled
-            // first because RunWorkerAsync throws if the worker is still busy.
+            // The limit is read here, on the UI thread, and passed as the worker argument. The
+            // button is disabled first because RunWorkerAsync throws if the worker is still busy.
             backgroundWorker.RunWorkerAsync((int)numericUpDownSearchResultLimit.Value);
             DataGridViewQuerySample.Visible = true;
         }
@@ -667,9 +666,13 @@ namespace ADSourceUI
                     activeDirectoryDataflowSourceUIForm.TxtPassword.Text);
             }
 
-            var activeDirectorySchemaPropertyCollection
-                = ActiveDirectorySchema.GetSchema(forestContext).FindAllProperties();
-            return activeDirectorySchemaPropertyCollection;
+            // The schema and its directory binding are released once the properties are read.
+            using (var activeDirectorySchema = ActiveDirectorySchema.GetSchema(forestContext))
+            {
+                var activeDirectorySchemaPropertyCollection
+                    = activeDirectorySchema.FindAllProperties();
+                return activeDirectorySchemaPropertyCollection;
+            }
         }
     }
 }

@@ -80,8 +80,9 @@ namespace SsisLdapSource
 
             var metaDataFactory = new LdapMetaMapFactory(metaDataValues);
 
+            using (var connection = LdapConnection)
             foreach (var attributeToLoad in AttributesToLoad)
-         CreateColumn(Schema.GetAttributeMetaData(LdapConnection, attributeToLoad, metaDataFactory));
+         CreateColumn(Schema.GetAttributeMetaData(connection, attributeToLoad, metaDataFactory));
         }
 
         private void CreateColumn(LdapAttributeMetaMap map)
@@ -176,9 +177,10 @@ namespace SsisLdapSource
                 // a rebuild.
                 if (!AttributesToLoad.Contains(column.Name))
                 {
-                    // The loop keeps going after a rebuild, so a second mismatch causes another
-                    // full rebuild.
+                    // The rebuild replaces the collection being walked, and its columns then match
+                    // AttributesToLoad, so the loop stops there.
                     ReinitializeMetaData();
+                    break;
                 }
             }
         }
@@ -324,7 +326,7 @@ namespace SsisLdapSource
                 
                 // Matching ignores case; any value other than Negotiate or Basic is rejected when
                 // the property is read, not when it is set.
-                switch (valueAsString.ToUpper())
+                switch (valueAsString.ToUpperInvariant())
                 {
                     case("NEGOTIATE"):
                         return AuthType.Negotiate;
@@ -382,7 +384,7 @@ namespace SsisLdapSource
                 // The unique identifier attribute is appended when absent (case-insensitive
                 // check), so callers get one more entry than configured; e.g. {"cn","mail"}
                 // becomes {"cn","mail","objectGUID"} if that is the identifier.
-                if (!value.Contains(UniqueObjectIdentifierAttribute, StringComparer.OrdinalIgnoreCase))
+                if (value != null && !value.Contains(UniqueObjectIdentifierAttribute, StringComparer.OrdinalIgnoreCase))
                 {
                     Array.Resize(ref value, value.Length + 1);
                     value[value.Length - 1] = UniqueObjectIdentifierAttribute;
@@ -569,12 +571,12 @@ namespace SsisLdapSource
             ValidateCustomProperties();
             // Validation needs a live directory; an unreachable server makes validation throw
             // instead of returning a status.
-            ConnectivityValidator.TestConnectivity(LdapConnection);
+            using (var connection = LdapConnection) ConnectivityValidator.TestConnectivity(connection);
             // An empty factory is used here, so the pre-execute test does not apply the configured
             // attribute encodings.
             var metaDataValues = new LdapMetaMapFactoryInitializationValues();
             var metaDataFactory = new LdapMetaMapFactory(metaDataValues);
-            Validation.PreExecuteTest(PagedSearchRequest, LdapConnection, metaDataFactory);
+            using (var connection = LdapConnection) Validation.PreExecuteTest(PagedSearchRequest, connection, metaDataFactory);
             // Column checks come last because they may call ReinitializeMetaData, which queries
             // the server through the checked connection.
             ValidateColumns();
@@ -597,70 +599,72 @@ namespace SsisLdapSource
 
         public override void PrimeOutput(int outputs, int[] outputIDs, PipelineBuffer[] pipelineBuffers)
         {
-            // One connection is kept for the whole run because each read of LdapConnection opens a
-            // new one.
-            var connection = LdapConnection;
-            var metaDataValues =
-                new LdapMetaMapFactoryInitializationValues(
-                    GuidEncodedAttributeBinaryAttributes,
-                    SidEncodedAttributeBinaryAttributes,
-                    Int64EncodedAttributeDateTimeAttributes,
-                    StringEncodedIntAttributes,
-                    AttributesWhichMayRequireExpansion);
-            var metaDataFactory = new LdapMetaMapFactory(metaDataValues);
-            var buffer = pipelineBuffers[0];
-
-            /////////////////////////////////////////////////////////////
-            // BuildDataTableToHoldResults()                           //
-            // By constructing the in-memory data structure once,      //
-            // I don’t need to iterate through column definitions      //
-            // multiple times to fill in and move into the buffer.     //
-            // So I build a table once and fill it up with every       //
-            // entry prior to storing that info in a pipe buffer.      //
-            /////////////////////////////////////////////////////////////
-            var container = ResultToSql.BuildDataTableToHoldResults(PagedSearchRequest, connection,
-                                                                           metaDataFactory);
-
-            // Each page of results is requested lazily; a single entry can give several rows.
-            foreach (var results in PagedSearchRequest.Execute(connection))
+            // One connection is kept for the whole run, and disposed when it ends, because each
+            // read of LdapConnection opens a new one.
+            using (var connection = LdapConnection)
             {
-                foreach (SearchResultEntry result in results)
+                var metaDataValues =
+                    new LdapMetaMapFactoryInitializationValues(
+                        GuidEncodedAttributeBinaryAttributes,
+                        SidEncodedAttributeBinaryAttributes,
+                        Int64EncodedAttributeDateTimeAttributes,
+                        StringEncodedIntAttributes,
+                        AttributesWhichMayRequireExpansion);
+                var metaDataFactory = new LdapMetaMapFactory(metaDataValues);
+                var buffer = pipelineBuffers[0];
+
+                /////////////////////////////////////////////////////////////
+                // BuildDataTableToHoldResults()                           //
+                // By constructing the in-memory data structure once,      //
+                // I don’t need to iterate through column definitions      //
+                // multiple times to fill in and move into the buffer.     //
+                // So I build a table once and fill it up with every       //
+                // entry prior to storing that info in a pipe buffer.      //
+                /////////////////////////////////////////////////////////////
+                var container = ResultToSql.BuildDataTableToHoldResults(PagedSearchRequest, connection,
+                                                                               metaDataFactory);
+
+                // Each page of results is requested lazily; a single entry can give several rows.
+                foreach (var results in PagedSearchRequest.Execute(connection))
                 {
-                    // The table is reused for each entry, so it is cleared first to avoid copying
-                    // earlier rows twice.
-                    container.Rows.Clear();
-                    SearchResultToDataTable.ToDataTable(result,
-                                              connection, metaDataFactory,
-                                              container,
-                                              UniqueObjectIdentifierAttribute);
-                    foreach (DataRow row in container.Rows)
+                    foreach (SearchResultEntry result in results)
                     {
-                        buffer.AddRow();
-                        foreach (DataColumn column in container.Columns)
+                        // The table is reused for each entry, so it is cleared first to avoid copying
+                        // earlier rows twice.
+                        container.Rows.Clear();
+                        SearchResultToDataTable.ToDataTable(result,
+                                                  connection, metaDataFactory,
+                                                  container,
+                                                  UniqueObjectIdentifierAttribute);
+                        foreach (DataRow row in container.Rows)
                         {
-                            /////////////////////////////////////////////////////
-                            // Treat NULLs in a special way                    //
-                            // Especially important for dates too              //
-                            // because DateTime.MinValue can cause overflow    //
-                            /////////////////////////////////////////////////////
-                            if (row[column.ColumnName] != DBNull.Value)
+                            buffer.AddRow();
+                            foreach (DataColumn column in container.Columns)
                             {
-                                // Relies on every DataTable column having an output column with
-                                // the same name; a missing one throws KeyNotFoundException.
-                                buffer[runTimeColumnsInfo[column.ColumnName]] = row[column.ColumnName];
-                            }
-                            else
-                            {
-                                buffer.SetNull(runTimeColumnsInfo[column.ColumnName]);
+                                /////////////////////////////////////////////////////
+                                // Treat NULLs in a special way                    //
+                                // Especially important for dates too              //
+                                // because DateTime.MinValue can cause overflow    //
+                                /////////////////////////////////////////////////////
+                                if (row[column.ColumnName] != DBNull.Value)
+                                {
+                                    // Relies on every DataTable column having an output column with
+                                    // the same name; a missing one throws KeyNotFoundException.
+                                    buffer[runTimeColumnsInfo[column.ColumnName]] = row[column.ColumnName];
+                                }
+                                else
+                                {
+                                    buffer.SetNull(runTimeColumnsInfo[column.ColumnName]);
+                                }
                             }
                         }
                     }
                 }
+
+
+                // Must run after all pages, or downstream components wait for more rows forever.
+                buffer.SetEndOfRowset();
             }
-
-
-            // Must run after all pages, or downstream components wait for more rows forever.
-            buffer.SetEndOfRowset();
         }
 
         #endregion

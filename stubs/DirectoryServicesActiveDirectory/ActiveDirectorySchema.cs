@@ -73,7 +73,7 @@ namespace System.DirectoryServices.ActiveDirectory
         }
     }
 
-    public class ActiveDirectorySchema
+    public class ActiveDirectorySchema : IDisposable
     {
         private readonly DirectoryContext context;
 
@@ -91,6 +91,11 @@ namespace System.DirectoryServices.ActiveDirectory
         {
             return new ReadOnlyActiveDirectorySchemaPropertyCollection(
                 ActiveDirectorySchemaProperty.Find(context, "(objectClass=attributeSchema)"));
+        }
+
+        /// <summary>Holds no binding of its own: each look-up connects and disconnects.</summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>The schema naming context's DN, as the server's RootDSE names it.</summary>

@@ -139,5 +139,20 @@ namespace Tests.AdDomainSource
             Assert.Equal("S-1-5-21-1004336348-1177238915-682003330-1104", sids["alice"]);
             Assert.Equal("S-1-5-32-544", sids["admins"]);
         }
+
+        /// <summary>A multi-valued date (alice's dSCorePropagationData): a row per value, as DateTime, keyed by her objectGUID.</summary>
+        [Fact]
+        public void B4_Run_ReadsEachValueOfAMultiValuedDate()
+        {
+            var host = NewHost(directory, "SearchFilter=(sAMAccountName=alice)", "AttributesToLoad=objectGUID,sAMAccountName,dSCorePropagationData");
+            Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
+            Assert.Equal(DataType.DT_DBTIMESTAMP, Column(host, "dSCorePropagationData").DataType);
+
+            Assert.True(host.Run(), string.Join("; ", host.Errors));
+
+            Assert.All(host.Rows, row => Assert.Equal(new Guid("3f2504e0-4f89-11d3-9a0c-0305e82c3301"), row[0]));
+            Assert.Equal(new object[] { new DateTime(2023, 3, 1, 8, 0, 0), new DateTime(1601, 1, 1) },
+                host.Rows.Where(row => row[1] == null).Select(row => row[2]));
+        }
     }
 }

@@ -101,6 +101,12 @@ namespace Tests.LdapSource
             host.SetProperty("AttributesToLoad", "sAMAccountName,member");
             Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
             Assert.Equal(new[] { "sAMAccountName", "member", "objectGUID" }, ColumnNames(host));
+
+            // As many attributes as columns, one of them renamed.
+            host.SetProperty("AttributesToLoad", "sAMAccountName,cn");
+            Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
+            Assert.Empty(host.Errors);
+            Assert.Equal(new[] { "sAMAccountName", "cn", "objectGUID" }, ColumnNames(host));
         }
 
         [Fact]
@@ -148,6 +154,12 @@ namespace Tests.LdapSource
             Assert.Equal(6, dnRows.Count);
             Assert.Contains(dnRows, r => (string) cell(r, "distinguishedName") == "CN=Bob Brown,CN=Users,DC=example,DC=com"
                                          && cell(r, "objectGUID").Equals(cell(parents["bob"], "objectGUID")));
+
+            // The default SearchFilter (users and groups, no computers) reads the same entries.
+            var byDefault = NewHost(directory, "SearchFilter=" + new ComponentHost(TypeName).MetaData.CustomPropertyCollection["SearchFilter"].Value);
+            byDefault.Validate();
+            Assert.True(byDefault.Run(), string.Join("; ", byDefault.Errors));
+            Assert.Equal(16, byDefault.Rows.Count);
         }
     }
 }

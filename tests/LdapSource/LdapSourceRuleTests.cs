@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices.Protocols;
 using System.Linq;
 using DirectoryServicesProtocolsExtensions.LdapConnection;
 using DirectoryServicesProtocolsExtensions.LdapConnection.MetaData;
 using DirectoryServicesProtocolsExtensions.MetaData;
+using DirectoryServicesProtocolsExtensions.MetaData.SemanticAttributeGroupings;
 using DirectoryServicesProtocolsExtensions.SearchRequest;
 using DirectoryServicesProtocolsExtensions.SearchResult;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
@@ -115,12 +117,25 @@ namespace Tests.LdapSource
         }
 
         [Theory]
-        [InlineData("PageSize=0")]
-        [InlineData("BaseDN=")]
-        public void PagedSearchRequest_RefusesNoPageSizeOrNoBaseDN(string setting)
+        [InlineData("PageSize=0", typeof(ArgumentOutOfRangeException))]
+        [InlineData("BaseDN=", typeof(ArgumentNullException))]
+        public void PagedSearchRequest_RefusesNoPageSizeOrNoBaseDN(string setting, Type refusal)
         {
             var host = LdapSourceJobTests.NewHost(directory, setting);
-            Assert.Throws<ArgumentNullException>(() => new PagedSearchRequest((ILdapSearchRequestPropertiesContainer) host.Component));
+            Assert.Throws(refusal, () => new PagedSearchRequest((ILdapSearchRequestPropertiesContainer) host.Component));
+        }
+
+        /// <summary>Run again, a request reads every page again from the first.</summary>
+        [Fact]
+        public void PagedSearchRequest_EachExecuteReadsEveryPage()
+        {
+            var host = LdapSourceJobTests.NewHost(directory, "AttributesToLoad=sAMAccountName");
+            using (var connection = new LdapConnectionFactory((ILdapConnectionPropertiesContainer) host.Component).Create())
+            {
+                var request = new PagedSearchRequest((ILdapSearchRequestPropertiesContainer) host.Component);
+                Assert.Equal(6, request.Execute(connection).Sum(page => page.Count));
+                Assert.Equal(6, request.Execute(connection).Sum(page => page.Count));
+            }
         }
 
         [Fact]
@@ -157,6 +172,22 @@ namespace Tests.LdapSource
 
             table.Columns.Remove("distinguishedName");
             Assert.Throws<ArgumentNullException>(() => staff.ToDataTable(connection, factory, table, "distinguishedName"));
+        }
+
+        /// <summary>Part 004's copy also reads a binary key as bytes, even bytes that read as UTF-8 (dave's objectGUID).</summary>
+        [Fact]
+        public void SearchResultToDataTable_004Copy_ReadsABinaryKeyAsBytes()
+        {
+            var host = LdapSourceJobTests.NewHost(directory, "AttributesToLoad=sAMAccountName", "SearchFilter=(sAMAccountName=dave)");
+            var connection = new LdapConnectionFactory((ILdapConnectionPropertiesContainer) host.Component).Create();
+            var factory = new LdapMetaMapFactory(new LdapMetaMapFactoryInitializationValues(new GuidEncodedAttributeGroup(new List<string> { "objectGUID" }),
+                new SidEncodedAttributeGroup(), new Int64DateTimeEncodedAttributeGroup(), new StringEncodedIntAttributeGroup(), new AttributesWhichMayRequireExpansionGroup()));
+            var request = new PagedSearchRequest((ILdapSearchRequestPropertiesContainer) host.Component);
+            var dave = request.Execute(connection).SelectMany(page => page.Cast<SearchResultEntry>()).Single();
+
+            var table = ResultToSql.BuildDataTableToHoldResults(request, connection, factory);
+            SsisLdapSource.DirectoryServicesProtocolsExtensions.SearchResultToDataTable.ToDataTable(dave, connection, factory, table, "objectGUID");
+            Assert.Equal(new Guid("03020100-0504-0706-0809-0a0b0c0d0e0f"), Assert.Single(table.Rows.Cast<DataRow>())["objectGUID"]);
         }
 
         /// <summary>Each harmless mistake the code checks for breaks Validate with its own message.</summary>

@@ -16,7 +16,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchRequest
             // A page size of zero or less is rejected here because the paging control sent below
             // needs a positive size.
             if (ildapSearchRequestPropertiesContainer.PageSize < 1)
-                throw new ArgumentNullException("ildapSearchRequestPropertiesContainer",
+                throw new ArgumentOutOfRangeException("ildapSearchRequestPropertiesContainer",
                     "PageResultRequestControl requies a non 0 value for PageSize");
 
             if (string.IsNullOrEmpty(ildapSearchRequestPropertiesContainer.SearchBaseDN))
@@ -64,6 +64,8 @@ namespace DirectoryServicesProtocolsExtensions.SearchRequest
                 throw new Exception(
                     "Paged Search requests require PageResultRequestControl to be included in the search request object");
 
+            // Each run starts from the first page, whatever cookie an earlier run left behind.
+            Controls.OfType<PageResultRequestControl>().Single().Cookie = new byte[0];
             do
             {
                 // The same request object is resent for each page; only the cookie on its paging

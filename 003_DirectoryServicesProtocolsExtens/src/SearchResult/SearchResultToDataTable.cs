@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices.Protocols;
@@ -15,7 +16,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchResult
         /// <summary>
         /// The cache
         /// </summary>
-        private static readonly Dictionary<string, LdapAttributeMetaMap> Cache = new Dictionary<string, LdapAttributeMetaMap>();
+        private static readonly ConcurrentDictionary<string, LdapAttributeMetaMap> Cache = new ConcurrentDictionary<string, LdapAttributeMetaMap>();
 
         /// <summary>
         /// Converts a Active Directory SearchResultEntry into a DataTable.
@@ -104,14 +105,14 @@ namespace DirectoryServicesProtocolsExtensions.SearchResult
                 ldapToDotNetMetaMap = LdapConnection.Schema.GetAttributeMetaData(ldapConnection, SearchResultParser.StripExpansionDirectiveFromAttributeNameIfPresent(attributeName), ldapMetaMapFactory);
                 try
                 {
-                    // Without a lock, two callers may both miss the cache. The second Add then
-                    // throws on the duplicate key, and its ArgumentException is ignored.
-                    Cache.Add(attributeName, ldapToDotNetMetaMap);
+                    // The cache is shared by every thread; two callers may both miss it, and the
+                    // second TryAdd then keeps the map already cached.
+                    Cache.TryAdd(attributeName, ldapToDotNetMetaMap);
                 }
                 catch (ArgumentException)
                 {
-                    // We really don't care because the entry will always be there by the time it throws on a dup
-                    // no need to put a normal access check, lock, volatile type structure around a fail post catch
+                    // TryAdd does not throw on a dup, and the concurrent cache needs no other lock
+                    // or volatile type structure around it
                 }
             }
             return ldapToDotNetMetaMap;

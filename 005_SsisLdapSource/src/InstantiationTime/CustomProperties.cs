@@ -62,7 +62,7 @@ namespace SsisLdapSource.InstantiationTime
 
         private readonly CustomPropertyInfo searchFilterProperty =
             new CustomPropertyInfo("SearchFilter",
-            "Specify LDAP Search Filter", "(&(!objectClass=computer)(|(objectClass=user)(objectClass=group)))", false, false);
+            "Specify LDAP Search Filter", "(&(!(objectClass=computer))(|(objectClass=user)(objectClass=group)))", false, false);
 
         /// <summary>
         /// Array-valued defaults pass true for the last argument so the designer edits them as a

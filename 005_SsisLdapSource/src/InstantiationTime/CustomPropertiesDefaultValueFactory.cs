@@ -28,8 +28,9 @@ namespace SsisLdapSource.InstantiationTime
         public static string GetBaseDN()
         {
             // Asks the domain's server for its default naming context, so this call needs the
-            // domain to be reachable.
-            return string.IsNullOrEmpty(DomainName) ? string.Empty : Schema.GetDefaultNamingContextDN(new System.DirectoryServices.Protocols.LdapConnection(DomainName));
+            // domain to be reachable; the connection is disposed once it has answered.
+            if (string.IsNullOrEmpty(DomainName)) return string.Empty;
+            using (var connection = new System.DirectoryServices.Protocols.LdapConnection(DomainName)) return Schema.GetDefaultNamingContextDN(connection);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
                     return new StringTypeAttribute(attributeName, "DN", multiValue, range);
                 case "SID":
                     // Only objectSID has a SID translator; any other SID attribute is rejected.
-                    if (attributeName.ToUpper().Equals("OBJECTSID")) return new ObjectSIDAttribute();
+                    if (attributeName.ToUpper(CultureInfo.InvariantCulture).Equals("OBJECTSID")) return new ObjectSIDAttribute();
                     throw new UnknownActiveDirectoryAttributeTypeException("Attribute " + attributeName +
                                                                            " is of type SID, currently only objectSID is supported for extraction");
                 case "GENERALIZEDTIME":
@@ -60,16 +60,16 @@ namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
                 case "OCTETSTRING":
                     // Only objectGUID is read as binary; other octet strings have no translator
                     // and are rejected.
-                    if (attributeName.ToUpper().Equals("OBJECTGUID")) return new ObjectGUIDAttribute();
+                    if (attributeName.ToUpper(CultureInfo.InvariantCulture).Equals("OBJECTGUID")) return new ObjectGUIDAttribute();
                     throw new UnknownActiveDirectoryAttributeTypeException("Attribute " + attributeName +
                                                                            " is of type octetstring, currently only objectGUID is supported for extraction");
                 case "INT64":
                     // These names are Int64 attributes that hold file times, so they are exposed
                     // as dates rather than raw integers.
                     var attributeCanBeInputtedAsIntegerEncodedTimeValue =
-                        attributeName.ToUpper().Equals("LASTLOGONTIMESTAMP") ||
-                        attributeName.ToUpper().Equals("LASTLOGON") || attributeName.ToUpper().Equals("PWDLASTSET") ||
-                        attributeName.ToUpper().Equals("ACCOUNTEXPIRES");
+                        attributeName.ToUpper(CultureInfo.InvariantCulture).Equals("LASTLOGONTIMESTAMP") ||
+                        attributeName.ToUpper(CultureInfo.InvariantCulture).Equals("LASTLOGON") || attributeName.ToUpper(CultureInfo.InvariantCulture).Equals("PWDLASTSET") ||
+                        attributeName.ToUpper(CultureInfo.InvariantCulture).Equals("ACCOUNTEXPIRES");
                     return attributeCanBeInputtedAsIntegerEncodedTimeValue
                         ? new IntegerEncodedTimeValueAttribute(attributeName, "INT64", multiValue)
                         : new Int64TypeAttribute(attributeName, "INT64", multiValue);

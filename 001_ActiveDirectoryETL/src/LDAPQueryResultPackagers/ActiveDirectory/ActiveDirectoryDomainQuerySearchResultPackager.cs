@@ -110,10 +110,10 @@ namespace ActiveDirectoryETL.LDAPQueryResultPackagers.ActiveDirectory
             foreach (var adAttribute in multiValuedAttributes
                 .Where(adAttribute => IsDataForColumnAvailable(searchResultEntry, adAttribute.Name)))
             {
-                // Values are requested as the attribute's .NET type. For byte-based types such as
-                // Guid, this request is what the translator then receives.
+                // Values can only be requested as text or bytes: the binary ones as bytes, the
+                // rest as text, which the translator then turns into the attribute's .NET type.
                 foreach (var multiValue in searchResultEntry.Attributes[adAttribute.Name]
-                    .GetValues(adAttribute.DotNetTypeEquivalent))
+                    .GetValues(adAttribute is GUIDTypeAttribute || adAttribute is ObjectSIDAttribute ? typeof(byte[]) : typeof(string)))
                 {
                     var row = outputTable.NewRow();
                     row[adAttribute.Name] = adAttribute.TranslateValueFromActiveDirectoryFormat(multiValue);

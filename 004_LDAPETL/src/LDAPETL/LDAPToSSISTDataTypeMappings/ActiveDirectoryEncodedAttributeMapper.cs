@@ -33,15 +33,15 @@ namespace LDAPETL.LDAPToSSISTDataTypeMappings
         {
             // The checks run in this order, so a name that appeared on two lists would get the
             // time mapping first.
-            if (TimeEncodedInt64Attributes.Contains(attributeName.ToUpper()))
+            if (TimeEncodedInt64Attributes.Contains(attributeName.ToUpperInvariant()))
             {
                 return BuildInt64TimeEncodedMap();
             }
-            if (GuidEncodedBinaryAttributes.Contains(attributeName.ToUpper()))
+            if (GuidEncodedBinaryAttributes.Contains(attributeName.ToUpperInvariant()))
             {
                 return BuildGuidEncodedMap();
             }
-            if (SidEncodedBinaryAttributes.Contains(attributeName.ToUpper()))
+            if (SidEncodedBinaryAttributes.Contains(attributeName.ToUpperInvariant()))
             {
                 return BuildSidEncodedMap();
             }
@@ -53,9 +53,9 @@ namespace LDAPETL.LDAPToSSISTDataTypeMappings
 
         public static bool IsAttributeCustomEncoded(string attributeName)
         {
-            return TimeEncodedInt64Attributes.Contains(attributeName.ToUpper()) ||
-                   GuidEncodedBinaryAttributes.Contains(attributeName.ToUpper()) ||
-                       SidEncodedBinaryAttributes.Contains(attributeName.ToUpper());
+            return TimeEncodedInt64Attributes.Contains(attributeName.ToUpperInvariant()) ||
+                   GuidEncodedBinaryAttributes.Contains(attributeName.ToUpperInvariant()) ||
+                       SidEncodedBinaryAttributes.Contains(attributeName.ToUpperInvariant());
         }
 
         private static LDAPAttributeMetaMap BuildInt64TimeEncodedMap()

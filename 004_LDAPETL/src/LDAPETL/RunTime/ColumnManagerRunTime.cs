@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using LDAPETL.DesignTime.CustomPropertiesConfiguration;
@@ -45,8 +46,8 @@ namespace LDAPETL.RunTime
         private RunTimeColumnInfo GenerateRunTimeColumnInfo(IDTSOutputColumn100 column)
         {
             // First throws when no attribute map matches the column name, so every output column
-            // must correspond to a schema attribute with the exact same casing.
-            LDAPAttributeMetaMap ldapAttributeMetaMap = ldapMetaMaps.Where(m => m.LDAPDisplayName.Equals(column.Name)).First();
+            // must correspond to a schema attribute; as in the directory, casing does not matter.
+            LDAPAttributeMetaMap ldapAttributeMetaMap = ldapMetaMaps.Where(m => m.LDAPDisplayName.Equals(column.Name, StringComparison.OrdinalIgnoreCase)).First();
             return new RunTimeColumnInfo
             {
                 Index = bufferManager.FindColumnByLineageID(outputCollection.Buffer, column.LineageID) ,

@@ -16,7 +16,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
             // The paging control needs a page size of at least one.
             if (ildapSearchRequestPropertiesContainer.PageSize < 1 )
             {
-                throw new ArgumentNullException(nameof(ildapSearchRequestPropertiesContainer), "PageResultRequestControl requies a non 0 value for PageSize");
+                throw new ArgumentOutOfRangeException(nameof(ildapSearchRequestPropertiesContainer), "PageResultRequestControl requies a non 0 value for PageSize");
             }
 
             if (string.IsNullOrEmpty(ildapSearchRequestPropertiesContainer.SearchBaseDN))
@@ -55,6 +55,9 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
             {
                 throw new Exception("Paged Search requests require PageResultRequestControl to be included in the search request object");
             }
+
+            // Each run starts from the first page, whatever cookie an earlier run left behind.
+            Controls.Cast<DirectoryControl>().OfType<PageResultRequestControl>().Single().Cookie = new byte[0];
 
             // Each pass sends this same request object, whose cookie was updated on the previous
             // pass.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices.Protocols;
@@ -15,7 +16,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
     {
         // Dynamic language extension methods are in themselves anothema, but I can't think of a cleaner way to restrict access
         // to unmapped attributes other than abstracting the whole datatable building construct
-        private static readonly Dictionary<string, LdapAttributeMetaMap> Cache = new Dictionary<string, LdapAttributeMetaMap>();
+        private static readonly ConcurrentDictionary<string, LdapAttributeMetaMap> Cache = new ConcurrentDictionary<string, LdapAttributeMetaMap>();
 
         public static void ToDataTable(this SearchResultEntry searchResultEntry, LdapConnection ldapConnection, LdapMetaMapFactory ldapMetaMapFactory, DataTable resultDataTable, string primaryKey)
         {
@@ -101,11 +102,11 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 
                 ldapToDotNetMetaMap = Schema.GetAttributeMetaData(ldapConnection, strippedAttributeName, ldapMetaMapFactory);
 
-                // A duplicate key from a concurrent add is ignored; the value already cached is
-                // kept.
+                // The cache is shared by every thread; a duplicate key from a concurrent add is
+                // ignored, and the value already cached is kept.
                 try // Cache for future executions of this step
                 {
-                    Cache.Add(attributeName, ldapToDotNetMetaMap);
+                    Cache.TryAdd(attributeName, ldapToDotNetMetaMap);
                 }
                 catch (ArgumentException)
                 {
@@ -118,11 +119,11 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
         {
             object primaryKeyValue;
 
-            // The raw first value goes to the decoder, otherwise it is read as the mapped raw
-            // type.
+            // The first value is read as the mapped raw type, and goes to the decoder when there
+            // is one.
             if (primaryKeyMetaMapping.SemanticValueConversionFunction != null)
             {
-                primaryKeyValue = primaryKeyMetaMapping.SemanticValueConversionFunction(searchResultEntry.Attributes[primaryKey][0]);
+                primaryKeyValue = primaryKeyMetaMapping.SemanticValueConversionFunction(searchResultEntry.Attributes[primaryKey].GetValues(primaryKeyMetaMapping.RawDotNetTypeEquivalent)[0]);
             }
             else
             {

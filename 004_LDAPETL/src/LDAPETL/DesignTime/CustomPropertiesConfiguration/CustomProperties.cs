@@ -70,7 +70,7 @@ namespace LDAPETL.DesignTime.CustomPropertiesConfiguration
         private readonly CustomPropertyInfo searchFilterProperty = new CustomPropertyInfo(
                                                                             "SearchFilter",
                                                                             "Specify LDAP Search Filter",
-                                                                            @"(&(!objectClass=computer)(|(objectClass=user)(objectClass=group)))",
+                                                                            @"(&(!(objectClass=computer))(|(objectClass=user)(objectClass=group)))",
                                                                             false,
                                                                             false);
    

@@ -34,17 +34,15 @@ namespace LDAPETL.DesignTime.CustomPropertiesConfiguration
         public static string GetSchemaNamingContext()
         {
             // With no domain name no directory call is made and the default is empty; otherwise
-            // the RootDSE is queried over a new connection.
-            return string.IsNullOrEmpty(DomainName)
-               ? string.Empty
-               : NamingContexts.GetRootDSE(new LdapConnection(DomainName)).SchemaNamingContext;
+            // the RootDSE is queried over a new connection, disposed once it has answered.
+            if (string.IsNullOrEmpty(DomainName)) return string.Empty;
+            using (var connection = new LdapConnection(DomainName)) return NamingContexts.GetRootDSE(connection).SchemaNamingContext;
         }
 
         public static string GetBaseDN()
         {
-            return string.IsNullOrEmpty(DomainName) 
-                ? string.Empty 
-                : NamingContexts.GetRootDSE(new LdapConnection(DomainName)).DefaultNamingContext;
+            if (string.IsNullOrEmpty(DomainName)) return string.Empty;
+            using (var connection = new LdapConnection(DomainName)) return NamingContexts.GetRootDSE(connection).DefaultNamingContext;
         }
     }
 }

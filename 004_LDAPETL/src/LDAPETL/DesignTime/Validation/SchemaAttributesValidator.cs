@@ -33,10 +33,9 @@ namespace LDAPETL.DesignTime.Validation
             // Materialized once so the set difference below does not re-run the paged schema
             // query.
             var attributesFoundInTheDirectory = QueryForRequestedAttributes().ToList();
-            // Except is set-based and case-sensitive, so a name whose casing differs from the
-            // schema's LDAPDisplayName is reported as missing, and repeated supplied names are
-            // reported once.
-            var selectMany = suppliedAttributes.Except(attributesFoundInTheDirectory);
+            // Except is set-based and, as directory attribute names are, case-insensitive, so
+            // repeated supplied names are reported once.
+            var selectMany = suppliedAttributes.Except(attributesFoundInTheDirectory, StringComparer.OrdinalIgnoreCase);
             var stringBuilder = new StringBuilder();
             foreach (string suppliedAttribute in selectMany)
             {

@@ -14,7 +14,9 @@ namespace LDAPETL.LDAP.Data
         public static IEnumerable<SearchResultEntryCollection> PagedSearch(LdapConnection ldapConnection, SearchRequest searchRequest)
         {
             // Lazily sends one request per enumeration step, so the connection must stay open
-            // until the caller finishes enumerating.
+            // until the caller finishes enumerating. Each run starts from the first page, whatever
+            // cookie an earlier run left behind.
+            searchRequest.Controls.OfType<PageResultRequestControl>().Single().Cookie = new byte[0];
             while (true)
             {
                 var response = (SearchResponse)ldapConnection.SendRequest(searchRequest);
@@ -51,6 +53,7 @@ namespace LDAPETL.LDAP.Data
                 searchRequest.Controls.OfType<PageResultRequestControl>().Single().PageSize = numberOfRecordsToReturn;
             }
 
+            searchRequest.Controls.OfType<PageResultRequestControl>().Single().Cookie = new byte[0];
             while (recordsFound < numberOfRecordsToReturn)
             {
                 var response = (SearchResponse)ldapConnection.SendRequest(searchRequest);

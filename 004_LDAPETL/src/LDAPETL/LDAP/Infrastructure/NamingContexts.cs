@@ -6,9 +6,10 @@ namespace LDAPETL.LDAP.Infrastructure
     public static class NamingContexts
     {
         /// <summary>
-        /// A null DN with base scope reads the RootDSE, which exposes the naming contexts.
+        /// A null DN with base scope reads the RootDSE, which exposes the naming contexts. A new
+        /// request is built on each read.
         /// </summary>
-        private static readonly SearchRequest RootDSESearchRequest = new SearchRequest
+        private static SearchRequest RootDSESearchRequest => new SearchRequest
                                                                         (null,
                                                                          "(objectClass=*)",
                                                                          SearchScope.Base,
@@ -18,10 +19,10 @@ namespace LDAPETL.LDAP.Infrastructure
 
         public static RootDSE GetRootDSE(LdapConnection ldapConnection)
         {
-            // Adds the control on each call to a shared static request, so its control list grows
-            // with every call.
-            RootDSESearchRequest.Controls.Add(SearchOptionsControlDomainScope);
-            var searchResponse = (SearchResponse)ldapConnection.SendRequest(RootDSESearchRequest);
+            // Each call adds the control to a request of its own.
+            var rootDSESearchRequest = RootDSESearchRequest;
+            rootDSESearchRequest.Controls.Add(SearchOptionsControlDomainScope);
+            var searchResponse = (SearchResponse)ldapConnection.SendRequest(rootDSESearchRequest);
             // Assumes the response has at least one entry carrying both attributes; a missing one
             // throws here.
             return searchResponse != null ? new RootDSE(searchResponse.Entries[0].Attributes["defaultNamingContext"][0].ToString(), searchResponse.Entries[0].Attributes["schemaNamingContext"][0].ToString()) : new RootDSE("","");
