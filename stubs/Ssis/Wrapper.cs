@@ -23,8 +23,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
     /// </summary>
     public enum DTSCustomPropertyExpressionType
     {
-        CPET_NOTIFY = 1,
-        DCPET_CDATA = 2
+        CPET_NOTIFY = 1
     }
 
     public interface IDTSComponentMetaData100

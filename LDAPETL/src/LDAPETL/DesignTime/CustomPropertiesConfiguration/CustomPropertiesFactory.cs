@@ -48,8 +48,8 @@ namespace LDAPETL.DesignTime.CustomPropertiesConfiguration
             // Property defaults are fixed when this factory is constructed, which may already have
             // queried the directory.
             newProperty.Value = propertyInfo.DefaultValue;
-            // CDATA expression type lets the value be set by expressions.
-            newProperty.ExpressionType = DTSCustomPropertyExpressionType.DCPET_CDATA;
+            // CPET_NOTIFY lets the value be set by expressions.
+            newProperty.ExpressionType = DTSCustomPropertyExpressionType.CPET_NOTIFY;
             if (propertyInfo.IsCommaDelimitedToStringArrayTypeConverterRequired)
             {
                 // Stored by assembly-qualified name so the designer can load the converter that
