@@ -24,11 +24,11 @@ namespace DirectoryServicesProtocolsExtensions.SearchRequest
             {
                 // Each attribute triggers a schema lookup on the connection; a duplicate display
                 // name makes Columns.Add throw.
-                LdapAttributeMetaMap lamm = LdapConnection.Schema.GetAttributeMetaData(ldapConnection, attribute);
+                LdapAttributeMetaMap attributeMap = LdapConnection.Schema.GetAttributeMetaData(ldapConnection, attribute);
 
                 // Prefers the decoded semantic type so column types match converter output;
                 // otherwise the raw type.
-                DataColumn dataColumn = new DataColumn(lamm.LdapDisplayName, lamm.SemanticDotNetTypeEquivalent ?? lamm.RawDotNetTypeEquivalent);
+                DataColumn dataColumn = new DataColumn(attributeMap.LdapDisplayName, attributeMap.SemanticDotNetTypeEquivalent ?? attributeMap.RawDotNetTypeEquivalent);
 
                 dataTable.Columns.Add(dataColumn);
             }

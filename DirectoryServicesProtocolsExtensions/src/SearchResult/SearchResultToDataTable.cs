@@ -39,7 +39,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchResult
 
             var searchResultParser = new SearchResultParser(ldapConnection);
 
-            bool createPrimaryRow = true;
+            bool noSingleValuedAttributeFound = true;
             DataRow primaryRow = resultDataTable.NewRow();
 
             LdapAttributeMetaMap primaryKeyMapping = GetLdapToDotNetMetaMap(ldapConnection, ldapMetaMapFactory, primaryKey);
@@ -55,7 +55,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchResult
                 // multi-valued attributes adds no row of its own.
                 if (!ldapToDotNetMetaMap.IsMultiValued)
                 {
-                    createPrimaryRow = false;
+                    noSingleValuedAttributeFound = false;
                     primaryRow[attribute.Name] = searchResultParser.GetSingleValuedAttributeData(ldapToDotNetMetaMap, attribute);
                     continue;
                 }
@@ -76,7 +76,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchResult
                 }
             }
 
-            if (!createPrimaryRow)
+            if (!noSingleValuedAttributeFound)
             {
                 // The key is set on the shared row only after the loop, so the row is added once,
                 // with the key filled in.

@@ -29,13 +29,15 @@ namespace ActiveDirectoryETL.LDAPQueries.ActiveDirectory
 
         public ActiveDirectoryDataQueryParameters GetDataQueryParameters()
         {
-            var m = customPropertiesManager;
-            return m.GetUseTaskSecurityContextPropertyValue()
-                ? new ActiveDirectoryDataQueryParameters(m.GetDomainNamePropertyValue(), m.GetBaseDNPropertyValue(),
-                    m.GetAttributesToLoadPropertyValue(), m.GetSearchFilterPropertyValue(), m.GetPageSizePropertyValue())
-                : new ActiveDirectoryDataQueryParameters(m.GetConnectionAccountNamePropertyValue(), m.GetConnectionAccountPasswordPropertyValue(),
-                    m.GetDomainNamePropertyValue(), m.GetBaseDNPropertyValue(),
-                    m.GetAttributesToLoadPropertyValue(), m.GetSearchFilterPropertyValue(), m.GetPageSizePropertyValue());
+            return customPropertiesManager.GetUseTaskSecurityContextPropertyValue()
+                ? new ActiveDirectoryDataQueryParameters(customPropertiesManager.GetDomainNamePropertyValue(),
+                    customPropertiesManager.GetBaseDNPropertyValue(), customPropertiesManager.GetAttributesToLoadPropertyValue(),
+                    customPropertiesManager.GetSearchFilterPropertyValue(), customPropertiesManager.GetPageSizePropertyValue())
+                : new ActiveDirectoryDataQueryParameters(customPropertiesManager.GetConnectionAccountNamePropertyValue(),
+                    customPropertiesManager.GetConnectionAccountPasswordPropertyValue(),
+                    customPropertiesManager.GetDomainNamePropertyValue(), customPropertiesManager.GetBaseDNPropertyValue(),
+                    customPropertiesManager.GetAttributesToLoadPropertyValue(), customPropertiesManager.GetSearchFilterPropertyValue(),
+                    customPropertiesManager.GetPageSizePropertyValue());
         }
     }
 }

@@ -72,15 +72,15 @@ namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
         /// </summary>
         public static DecodeLDAPValue GetDotNetSemanticConverter(string attributeName, string rfc2252Syntax)
         {
-            DecodeLDAPValue decodeLDAPValue = GetSemanticDecoderBasedOnAttributeName(attributeName);
+            DecodeLDAPValue decoderBasedOnAttributeName = GetSemanticDecoderBasedOnAttributeName(attributeName);
 
-            if (decodeLDAPValue != null) //semantic .net types based on attribute names take precedence
-                return decodeLDAPValue;
+            if (decoderBasedOnAttributeName != null) //semantic .net types based on attribute names take precedence
+                return decoderBasedOnAttributeName;
 
-            DecodeLDAPValue decodeLDAPValue2 = GetSemanticDecoderBasedOnRFC2252Syntax(rfc2252Syntax);
+            DecodeLDAPValue decoderBasedOnRFC2252Syntax = GetSemanticDecoderBasedOnRFC2252Syntax(rfc2252Syntax);
 
-            if (decodeLDAPValue2 != null)
-                return decodeLDAPValue2;
+            if (decoderBasedOnRFC2252Syntax != null)
+                return decoderBasedOnRFC2252Syntax;
 
             throw new Exception(string.Format("A combination of attributeName {0} and attributeSyntax {1} could not be resolved to a semantic .NET value converter", attributeName, rfc2252Syntax));
         }

@@ -11,12 +11,12 @@ namespace LDAPETL.LDAPToSSISTDataTypeMappings
         {
             // The value arrives as a string or boxed number, so it is parsed from its text form
             // and a non-numeric value throws FormatException.
-            long utcFileTimeMilliSeconds = ((long)long.Parse(value.ToString()));
+            long fileTime = ((long)long.Parse(value.ToString()));
             // Zero, -1 and long.MaxValue are sentinel values rather than real times, so they map
             // to a fixed far-future value instead of being converted.
-            if (utcFileTimeMilliSeconds == 0 ||
-                utcFileTimeMilliSeconds == -1 ||
-                utcFileTimeMilliSeconds == long.MaxValue)
+            if (fileTime == 0 ||
+                fileTime == -1 ||
+                fileTime == long.MaxValue)
             {
                 // Rebuilt from components so the milliseconds and ticks of DateTime.MaxValue are
                 // dropped, giving 9999-12-31 23:59:59 with Kind set to Utc.
@@ -28,7 +28,7 @@ namespace LDAPETL.LDAPToSSISTDataTypeMappings
                 // FromFileTime yields local time and ConvertTimeToUtc turns it back into UTC,
                 // which is needed because the raw value counts 100-nanosecond ticks since 1601
                 // UTC, not milliseconds.
-                DateTime d = TimeZoneInfo.ConvertTimeToUtc(DateTime.FromFileTime(utcFileTimeMilliSeconds));
+                DateTime d = TimeZoneInfo.ConvertTimeToUtc(DateTime.FromFileTime(fileTime));
                 // Rebuilding from components drops sub-second precision and leaves Kind
                 // Unspecified, so the timestamp column receives whole seconds.
                 return new DateTime(d.Year, d.Month, d.Day, d.Hour, d.Minute, d.Second);

@@ -13,7 +13,7 @@ namespace LDAPETL.RunTime
     /// </summary>
     public class ColumnManagerRunTime
     {
-        private readonly IDTSOutput100 outputCollection;
+        private readonly IDTSOutput100 output;
         private readonly IDTSBufferManager100 bufferManager;
         private readonly IEnumerable<LDAPAttributeMetaMap> ldapMetaMaps;
 
@@ -24,7 +24,7 @@ namespace LDAPETL.RunTime
         {
             this.bufferManager = bufferManager;
             // Only the first output is used; the component is expected to expose exactly one.
-            outputCollection = componentMetaData.OutputCollection[0];
+            output = componentMetaData.OutputCollection[0];
             ldapMetaMaps =
                 new LDAPMetaMapFactory(customPropertiesManager.GetLdapConnection(),
                     customPropertiesManager.GetSchemaMetaDiscoverySearchRequest(),
@@ -34,7 +34,7 @@ namespace LDAPETL.RunTime
         public Dictionary<string, RunTimeColumnInfo> GenerateColumnsInfo()
         {
             var columnsInfo = new Dictionary<string, RunTimeColumnInfo>();
-            foreach (IDTSOutputColumn100 dtsOutputColumn100 in outputCollection.OutputColumnCollection)
+            foreach (IDTSOutputColumn100 dtsOutputColumn100 in output.OutputColumnCollection)
             {
                // Column names are dictionary keys, so two output columns with the same name make
                // Add throw.
@@ -50,7 +50,7 @@ namespace LDAPETL.RunTime
             LDAPAttributeMetaMap ldapAttributeMetaMap = ldapMetaMaps.Where(m => m.LDAPDisplayName.Equals(column.Name, StringComparison.OrdinalIgnoreCase)).First();
             return new RunTimeColumnInfo
             {
-                Index = bufferManager.FindColumnByLineageID(outputCollection.Buffer, column.LineageID) ,
+                Index = bufferManager.FindColumnByLineageID(output.Buffer, column.LineageID) ,
                 Name = column.Name,
                 IsMappedToMultiValueADAttribute = ldapAttributeMetaMap.IsMultiValue,
                 ActiveDirectoryAttributeMapping = ldapAttributeMetaMap.LDAPSyntax,

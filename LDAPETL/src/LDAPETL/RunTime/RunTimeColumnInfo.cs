@@ -1,13 +1,13 @@
 using System;namespace LDAPETL.RunTime{/// <summary>
 /// just holds column info in runtime object for easier management
 /// </summary>
-public struct RunTimeColumnInfo{private int i;private string colName;private bool is_multivalued_attr;private string attrName;/// <summary>
+public struct RunTimeColumnInfo{private int index;private string name;private bool isMappedToMultiValueADAttribute;private string activeDirectoryAttributeMapping;/// <summary>
 /// column index 
 /// </summary>
-public int Index{get{return i;}set{i=value;}}/// <summary>
+public int Index{get{return index;}set{index=value;}}/// <summary>
 /// name of column
 /// </summary>
-public string Name{get{return colName;}set{colName=value;}}/// <summary>
+public string Name{get{return name;}set{name=value;}}/// <summary>
 /// is this column a multi-value attribute
 /// </summary>
-public bool IsMappedToMultiValueADAttribute{get{return is_multivalued_attr;}set{is_multivalued_attr=value;}}public string ActiveDirectoryAttributeMapping{get{return attrName;}set{attrName=value;}}}}
+public bool IsMappedToMultiValueADAttribute{get{return isMappedToMultiValueADAttribute;}set{isMappedToMultiValueADAttribute=value;}}public string ActiveDirectoryAttributeMapping{get{return activeDirectoryAttributeMapping;}set{activeDirectoryAttributeMapping=value;}}}}

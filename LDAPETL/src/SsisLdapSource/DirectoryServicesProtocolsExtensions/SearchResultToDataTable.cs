@@ -35,7 +35,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 
             // Will be true until a single-valued attribute is found
             // Single valued attribue values are processed immediately, multi-valued attributes are iterated over a sub result set
-            var noMultivaluedMappingFound = true;
+            var noSingleValuedAttributeFound = true;
 
             var newDataRow = resultDataTable.NewRow();
             var ldapToDotNetMetaMap = GetLdapToDotNetMetaMap(ldapConnection, ldapMetaMapFactory, primaryKey);
@@ -49,7 +49,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
                 // Single valued attribute values are handled first, they are placed in the parent row
                 if(ldapToDotNetMetaMap.IsMultiValued == false)
                 {
-                    noMultivaluedMappingFound = false;
+                    noSingleValuedAttributeFound = false;
                     // Writes under the returned name, so the column must have that exact name.
                     newDataRow[attribute.Name] = searchResultParser.GetSingleValuedAttributeData(ldapToDotNetMetaMap,attribute);
                     continue;
@@ -76,7 +76,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 
             // For objects that have at least one single-valued attribute, add the parent row that holds all single
             // values contained within the parent result that was created above
-            if(!noMultivaluedMappingFound)
+            if(!noSingleValuedAttributeFound)
             {
                 newDataRow[primaryKey] = primaryKeyValue;
                 // An entry with only multi-valued attributes gets no parent row.

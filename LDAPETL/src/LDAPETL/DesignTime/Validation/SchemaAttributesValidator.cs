@@ -35,9 +35,9 @@ namespace LDAPETL.DesignTime.Validation
             var attributesFoundInTheDirectory = QueryForRequestedAttributes().ToList();
             // Except is set-based and, as directory attribute names are, case-insensitive, so
             // repeated supplied names are reported once.
-            var selectMany = suppliedAttributes.Except(attributesFoundInTheDirectory, StringComparer.OrdinalIgnoreCase);
+            var attributesNotFoundInTheDirectory = suppliedAttributes.Except(attributesFoundInTheDirectory, StringComparer.OrdinalIgnoreCase);
             var stringBuilder = new StringBuilder();
-            foreach (string suppliedAttribute in selectMany)
+            foreach (string suppliedAttribute in attributesNotFoundInTheDirectory)
             {
                 stringBuilder.AppendFormat("{0} ", suppliedAttribute);
             } 
@@ -54,9 +54,9 @@ namespace LDAPETL.DesignTime.Validation
         {
             // Each page is a separate collection, so results from every page are flattened into
             // one list.
-            var searchResultEntriesCollectionSize = LDAPQueryInvoker.PagedSearch(ldapConnection, schemaMetaDiscoverySearchRequest);
+            var searchResultPages = LDAPQueryInvoker.PagedSearch(ldapConnection, schemaMetaDiscoverySearchRequest);
             var attributesToLoad = new List<string>();
-            foreach (SearchResultEntryCollection searchResultEntryCollectionPage in searchResultEntriesCollectionSize)
+            foreach (SearchResultEntryCollection searchResultEntryCollectionPage in searchResultPages)
             {
                 // Assumes each schema entry carries at least one LDAPDisplayName value; an entry
                 // without it throws here.
