@@ -669,9 +669,7 @@ namespace ADSourceUI
             // The schema and its directory binding are released once the properties are read.
             using (var activeDirectorySchema = ActiveDirectorySchema.GetSchema(forestContext))
             {
-                var activeDirectorySchemaPropertyCollection
-                    = activeDirectorySchema.FindAllProperties();
-                return activeDirectorySchemaPropertyCollection;
+                return activeDirectorySchema.FindAllProperties();
             }
         }
     }

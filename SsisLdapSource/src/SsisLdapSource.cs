@@ -263,8 +263,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["HostOrDomainName"].Value;
-                return (string)value;
+                return (string)ComponentMetaData.CustomPropertyCollection["HostOrDomainName"].Value;
             }
             set { throw new NotSupportedException(); }
         }
@@ -273,8 +272,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["PortNumber"].Value;
-                return (int)value;
+                return (int)ComponentMetaData.CustomPropertyCollection["PortNumber"].Value;
             }
             set { throw new NotSupportedException(); }
         }
@@ -283,8 +281,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["ConnectionAccountName"].Value;
-                return (string) value;
+                return (string) ComponentMetaData.CustomPropertyCollection["ConnectionAccountName"].Value;
             }
             set { throw new NotSupportedException(); }
         }
@@ -293,8 +290,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["ConnectionAccountPassword"].Value;
-                return (string) value;
+                return (string) ComponentMetaData.CustomPropertyCollection["ConnectionAccountPassword"].Value;
             }
             set { throw new NotSupportedException(); }
         }
@@ -303,8 +299,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["UseTaskSecurityContext"].Value;
-                return (bool) value;
+                return (bool) ComponentMetaData.CustomPropertyCollection["UseTaskSecurityContext"].Value;
             } 
             set { throw new NotSupportedException(); }
         }
@@ -313,8 +308,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["UseSSL"].Value;
-                return (bool) value;
+                return (bool) ComponentMetaData.CustomPropertyCollection["UseSSL"].Value;
             }
         }
 
@@ -350,8 +344,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var connectionFactory = new LdapConnectionFactory(this);
-                return connectionFactory.Create();    
+                return new LdapConnectionFactory(this).Create();
             }
         }
 
@@ -359,8 +352,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["SearchFilter"].Value;
-                return (string) value;
+                return (string) ComponentMetaData.CustomPropertyCollection["SearchFilter"].Value;
             } 
             set { throw new NotSupportedException(); }
         }
@@ -369,8 +361,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["BaseDN"].Value;
-                return (string) value;
+                return (string) ComponentMetaData.CustomPropertyCollection["BaseDN"].Value;
             } 
             set { throw new NotSupportedException(); }
         }
@@ -399,8 +390,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["PageSize"].Value;
-                return (int)value;
+                return (int)ComponentMetaData.CustomPropertyCollection["PageSize"].Value;
             }
         }
 
@@ -408,8 +398,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["LdapPrimaryKeyEquivalent"].Value;
-                return value.ToString();
+                return ComponentMetaData.CustomPropertyCollection["LdapPrimaryKeyEquivalent"].Value.ToString();
             } 
             set { throw new NotSupportedException(); }
         }
@@ -418,8 +407,7 @@ namespace SsisLdapSource
         { 
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["IncludeObjectOwnerInfo"].Value;
-                return (bool) value;
+                return (bool) ComponentMetaData.CustomPropertyCollection["IncludeObjectOwnerInfo"].Value;
             } 
             set { throw new NotSupportedException(); }
         }
@@ -428,8 +416,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["DomainScopeEnforced"].Value;
-                return (bool) value;
+                return (bool) ComponentMetaData.CustomPropertyCollection["DomainScopeEnforced"].Value;
             } 
             set { throw new NotSupportedException(); }
         }
@@ -446,8 +433,7 @@ namespace SsisLdapSource
         {
             get
             {
-                var value = ComponentMetaData.CustomPropertyCollection["MaxColumnSpaceAllocation"].Value;
-                return (int) value;
+                return (int) ComponentMetaData.CustomPropertyCollection["MaxColumnSpaceAllocation"].Value;
             }
         }
         

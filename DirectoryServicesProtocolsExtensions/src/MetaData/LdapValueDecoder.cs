@@ -49,9 +49,7 @@ namespace DirectoryServicesProtocolsExtensions.MetaData
             {
                 // Zero and -1 both come back as the 1601-01-01 UTC epoch, not as a never-expires
                 // marker such as DateTime.MaxValue.
-                var neverExpiresTime = new DateTime(1601, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
-                return neverExpiresTime;
+                return new DateTime(1601, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             }
 
             // Timestamp Will Never Decay
@@ -107,9 +105,8 @@ namespace DirectoryServicesProtocolsExtensions.MetaData
             var strValue = (String) value; //20051126012213.0Z
             // Only a trailing ".0Z" is removed; any other fraction or zone suffix makes ParseExact
             // throw. For example, "20051126012213.0Z" becomes "20051126012213".
-            var utcTime = DateTime.ParseExact(strValue.Replace(".0Z", String.Empty), "yyyyMMddHHmmss", null,
+            return DateTime.ParseExact(strValue.Replace(".0Z", String.Empty), "yyyyMMddHHmmss", null,
                 DateTimeStyles.AdjustToUniversal);
-            return utcTime;
         }
 
         /// <summary>
@@ -121,8 +118,7 @@ namespace DirectoryServicesProtocolsExtensions.MetaData
             var strValue = (String) value; //20051126012213.0Z
             // Unlike the UTC variant, the parsed value is not adjusted, so it keeps Kind
             // Unspecified.
-            var genTime = DateTime.ParseExact(strValue.Replace(".0Z", String.Empty), "yyyyMMddHHmmss", null, DateTimeStyles.None);
-            return genTime;
+            return DateTime.ParseExact(strValue.Replace(".0Z", String.Empty), "yyyyMMddHHmmss", null, DateTimeStyles.None);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace DirectoryServicesProtocolsExtensions.SearchRequest
             {
                 // The result of this lookup is used without a null check, so an attribute missing
                 // from the schema throws here; run the schema validation first.
-                LdapAttributeMetaMap attributeMap = LdapConnection.Schema.GetAttributeMetaData(ldapConnection, (string) attribute, ldapMetMapFactory);
+                LdapAttributeMetaMap attributeMap = LdapConnection.Schema.GetAttributeMetaData(ldapConnection, attribute, ldapMetMapFactory);
                 // The semantic type is preferred, so columns match the values after conversion,
                 // not the raw wire type.
                 var column = new DataColumn(attributeMap.LdapDisplayName,

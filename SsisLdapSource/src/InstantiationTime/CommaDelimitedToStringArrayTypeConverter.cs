@@ -23,8 +23,7 @@ namespace SsisLdapSource.InstantiationTime
             {
                 // Spaces are kept, so "cn, mail" gives "cn" and " mail"; an empty string gives one
                 // empty entry.
-                var results = Convert.ToString(value, culture).Split(',');
-                return results;
+                return Convert.ToString(value, culture).Split(',');
             }
 
             return base.ConvertFrom(context, culture, value);

@@ -115,8 +115,7 @@ namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
         private string GetADAttributeType(string attributeName)
         {
             var schemaProperty = ActiveDirectorySchemaProperty.FindByName(schemaConnectionContext, attributeName);
-            var syntax = schemaProperty.Syntax;
-            return syntax.ToString();
+            return schemaProperty.Syntax.ToString();
         }
     }
 }

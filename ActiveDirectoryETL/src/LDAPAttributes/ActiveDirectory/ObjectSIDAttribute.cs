@@ -25,10 +25,8 @@ namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
 
         public override object TranslateValueFromActiveDirectoryFormat(object adAttributeValue)
         {
-            var adValue = (byte[]) adAttributeValue;
             // Reads the SID starting at offset zero of the attribute bytes.
-            var sid = new SecurityIdentifier(adValue, 0);
-            return sid.ToString();
+            return new SecurityIdentifier((byte[]) adAttributeValue, 0).ToString();
         }
     }
 }

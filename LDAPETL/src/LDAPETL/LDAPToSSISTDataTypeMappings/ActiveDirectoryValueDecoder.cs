@@ -11,7 +11,7 @@ namespace LDAPETL.LDAPToSSISTDataTypeMappings
         {
             // The value arrives as a string or boxed number, so it is parsed from its text form
             // and a non-numeric value throws FormatException.
-            long fileTime = ((long)long.Parse(value.ToString()));
+            long fileTime = long.Parse(value.ToString());
             // Zero, -1 and long.MaxValue are sentinel values rather than real times, so they map
             // to a fixed far-future value instead of being converted.
             if (fileTime == 0 ||
@@ -56,12 +56,10 @@ namespace LDAPETL.LDAPToSSISTDataTypeMappings
             var attributeValue = (string)value;
             // Only a literal ".0Z" suffix is removed; any other fractional or zone suffix leaves
             // text that fails the exact format and throws FormatException.
-            var parsedDate = DateTime.ParseExact(attributeValue.Replace(".0Z", string.Empty),
+            return DateTime.ParseExact(attributeValue.Replace(".0Z", string.Empty),
                     "yyyyMMddHHmmss",
                     null,
                     System.Globalization.DateTimeStyles.AdjustToUniversal);
-
-            return parsedDate;
         }
     }
 }

@@ -18,9 +18,7 @@ namespace LDAPETL.TypeConverters
             {
                 // Entries are not trimmed, so "cn, mail" yields " mail" with a leading space; an
                 // empty string gives one empty element.
-                var stringArray = Convert.ToString(value, culture).Split(',');
-
-                return stringArray;
+                return Convert.ToString(value, culture).Split(',');
             }
             return base.ConvertFrom(context, culture, value);
         }

@@ -38,8 +38,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
             {
                 // dt is sometimes used as an integer with a value of 0, SSIS/BIDS perform poorly when a value is outside of
                 // the range of DateTime.MinValue to DateTime.MaxValue
-                var endDateTime = new DateTime(1601, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                return endDateTime;
+                return new DateTime(1601, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             }
 
             // long.MaxValue is kept as DateTime.MaxValue because FromFileTime would throw for it.
@@ -70,8 +69,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
 
         public static object DecodeObjectSidValue(object value)
         {
-            var sid = new System.Security.Principal.SecurityIdentifier((byte[])value, 0);
-            return sid.ToString();
+            return new System.Security.Principal.SecurityIdentifier((byte[])value, 0).ToString();
         }
 
         /// <summary>
@@ -83,10 +81,8 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
             var valueStrWithTimezoneInfo = (string)value;
 
             //string formatted UTC style LDAP timestamp, the trailing Z when swapped out with .0Z makes the convertion to String to DT culture invariant
-            var dtValue = DateTime.ParseExact(valueStrWithTimezoneInfo.Replace(".0Z", string.Empty),
+            return DateTime.ParseExact(valueStrWithTimezoneInfo.Replace(".0Z", string.Empty),
                 "yyyyMMddHHmmss", null, DateTimeStyles.AdjustToUniversal);
-
-            return dtValue;
         }
 
         /// <summary>
@@ -97,10 +93,8 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
             var valueStrWithTimezoneInfo = (string)value;
 
             //string formatted UTC style LDAP timestamp, the trailing Z when swapped out with .0Z makes the convertion to String to DT culture invariant
-            var dtValue = DateTime.ParseExact(valueStrWithTimezoneInfo.Replace(".0Z", string.Empty),
+            return DateTime.ParseExact(valueStrWithTimezoneInfo.Replace(".0Z", string.Empty),
                 "yyyyMMddHHmmss", null, DateTimeStyles.None);
-
-            return dtValue;
         }
 
         public static object DecodeStringEncodedInt(object value)

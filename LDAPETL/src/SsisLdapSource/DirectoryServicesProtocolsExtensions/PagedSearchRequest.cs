@@ -51,13 +51,13 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
         {
             // Without the paging control there would be no cookie to follow and the loop could not
             // end properly.
-            if (Controls.Cast<DirectoryControl>().OfType<PageResultRequestControl>().Any() == false)
+            if (Controls.OfType<PageResultRequestControl>().Any() == false)
             {
                 throw new Exception("Paged Search requests require PageResultRequestControl to be included in the search request object");
             }
 
             // Each run starts from the first page, whatever cookie an earlier run left behind.
-            Controls.Cast<DirectoryControl>().OfType<PageResultRequestControl>().Single().Cookie = new byte[0];
+            Controls.OfType<PageResultRequestControl>().Single().Cookie = new byte[0];
 
             // Each pass sends this same request object, whose cookie was updated on the previous
             // pass.
@@ -88,8 +88,7 @@ namespace SsisLdapSource.DirectoryServicesProtocolsExtensions
                 //https://msdn.microsoft.com/en-us/library/cc223336.aspx - Response From Active Directory contains a cookie that needs to be
                 // provided as part of the next request. This can be thought of as a bookmark for the next search. So a search request with
                 // the new cookie will return the next block within the result set
-                var requestControlVal = Controls.Cast<DirectoryControl>().OfType<PageResultRequestControl>().Single();
-                requestControlVal.Cookie = responseControlVal.Cookie;
+                Controls.OfType<PageResultRequestControl>().Single().Cookie = responseControlVal.Cookie;
             }
         }
     }
