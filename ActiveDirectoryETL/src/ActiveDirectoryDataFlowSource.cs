@@ -30,7 +30,7 @@ namespace ActiveDirectoryETL
 
         /// <summary>
         /// The properties CustomPropertiesManager reads and writes; descriptions and defaults as in
-        /// part 004's list where the names match.
+        /// LDAPETL's CustomProperties where the names match.
         /// </summary>
         private static readonly CustomPropertyInfo[] CustomProperties =
         {

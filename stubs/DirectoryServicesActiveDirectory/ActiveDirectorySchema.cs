@@ -1,5 +1,5 @@
 // Stand-in for System.DirectoryServices.ActiveDirectory (Windows-only): the schema members this
-// project's parts call. They read the attributeSchema objects of the schema naming context that
+// project's code calls. They read the attributeSchema objects of the schema naming context that
 // the server's RootDSE names, through the System.DirectoryServices.Protocols stand-in.
 using System.Collections;
 using System.Collections.Generic;

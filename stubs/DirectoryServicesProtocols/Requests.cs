@@ -1,5 +1,5 @@
 // Stand-in for System.DirectoryServices.Protocols (Mono ships only an empty shell of it): the
-// requests, controls and enumerations this project's parts call. See LdapConnection.cs for the work.
+// requests, controls and enumerations this project's code calls. See LdapConnection.cs for the work.
 using System.Collections;
 using System.Collections.Specialized;
 

@@ -1,5 +1,5 @@
 // Stand-in for System.DirectoryServices.Protocols (Mono ships only an empty shell of it): the
-// responses, entries, attributes and exceptions this project's parts call.
+// responses, entries, attributes and exceptions this project's code calls.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

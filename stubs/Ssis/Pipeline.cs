@@ -1,5 +1,5 @@
 // Stand-in for the SSIS API (Microsoft.SqlServer.Dts.Pipeline): the component base class, its
-// attribute and the data-flow buffer, as the parts call them.
+// attribute and the data-flow buffer, as the projects call them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

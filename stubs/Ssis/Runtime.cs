@@ -1,4 +1,4 @@
-// Stand-in for the SSIS API (Microsoft.SqlServer.Dts.Runtime): the types the parts name.
+// Stand-in for the SSIS API (Microsoft.SqlServer.Dts.Runtime): the types the projects name.
 
 namespace Microsoft.SqlServer.Dts.Runtime
 {

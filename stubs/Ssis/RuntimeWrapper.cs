@@ -1,9 +1,9 @@
-// Stand-in for the SSIS API (Microsoft.SqlServer.Dts.Runtime.Wrapper): the members the parts call.
+// Stand-in for the SSIS API (Microsoft.SqlServer.Dts.Runtime.Wrapper): the members the projects call.
 
 namespace Microsoft.SqlServer.Dts.Runtime.Wrapper
 {
     /// <summary>
-    /// Data types of data-flow columns, with SSIS's values; only the members the parts name.
+    /// Data types of data-flow columns, with SSIS's values; only the members the projects name.
     /// </summary>
     public enum DataType
     {

@@ -1,5 +1,5 @@
 // Stand-in for the SSIS API (Microsoft.SqlServer.Dts.Pipeline.Wrapper): the component metadata the
-// parts call, kept in memory (custom properties, outputs, columns with lineage IDs, fired errors).
+// projects call, kept in memory (custom properties, outputs, columns with lineage IDs, fired errors).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

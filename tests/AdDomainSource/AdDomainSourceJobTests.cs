@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests.AdDomainSource
 {
     /// <summary>
-    /// Jobs B1-B4 of the "Active Directory Domain Source", through the component as the host drives it.
+    /// The "Active Directory Domain Source" added to a data flow, set up, validated and run, through the component as the host drives it.
     /// </summary>
     [Collection("Directory")]
     public class AdDomainSourceJobTests
@@ -25,7 +25,7 @@ namespace Tests.AdDomainSource
             this.directory = directory;
         }
 
-        /// <summary>The component set up with the input; "Name=Value" overrides replace its settings.</summary>
+        /// <summary>The component set up against the test directory; "Name=Value" overrides replace its settings.</summary>
         internal static ComponentHost NewHost(DirectoryFixture directory, params string[] overrides)
         {
             var server = directory.Host + ":" + directory.Port;
@@ -49,7 +49,7 @@ namespace Tests.AdDomainSource
         }
 
         [Fact]
-        public void B1_AddedToADataFlow_ItCreatesItsPropertiesAndOneOutput()
+        public void AddedToADataFlow_ItCreatesItsPropertiesAndOneOutput()
         {
             var attribute = (DtsPipelineComponentAttribute)Attribute.GetCustomAttribute(typeof(ActiveDirectoryDataFlowSource), typeof(DtsPipelineComponentAttribute));
             Assert.Equal("Active Directory Domain Source", attribute.DisplayName);
@@ -66,7 +66,7 @@ namespace Tests.AdDomainSource
         }
 
         [Fact]
-        public void B2_Validate_AsksForNewMetadataFirstThenPasses()
+        public void Validate_AsksForNewMetadataFirstThenPasses()
         {
             var host = NewHost(directory);
 
@@ -77,7 +77,7 @@ namespace Tests.AdDomainSource
         }
 
         [Fact]
-        public void B3_ReinitializeMetaData_TypesTheColumnsFromTheSchemaAndResetsChangedTypes()
+        public void ReinitializeMetaData_TypesTheColumnsFromTheSchemaAndResetsChangedTypes()
         {
             var host = NewHost(directory);
             host.Validate();
@@ -104,7 +104,7 @@ namespace Tests.AdDomainSource
         [Theory]
         [InlineData("false")]
         [InlineData("true")]
-        public void B4_Run_ReadsEveryPageIntoTheBufferAsTheColumnsTypes(string useTaskSecurityContext)
+        public void Run_ReadsEveryPageIntoTheBufferAsTheColumnsTypes(string useTaskSecurityContext)
         {
             var host = NewHost(directory, "UseTaskSecurityContext=" + useTaskSecurityContext);
             Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
@@ -126,7 +126,7 @@ namespace Tests.AdDomainSource
 
         /// <summary>objectSid over users and groups: one DT_WSTR 65 column holding each SID as text, S-1-5-32-544's too.</summary>
         [Fact]
-        public void B4_Run_ReadsObjectSidAsText()
+        public void Run_ReadsObjectSidAsText()
         {
             var host = NewHost(directory, "AttributesToLoad=objectGUID,sAMAccountName,objectSid");
             Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());
@@ -142,7 +142,7 @@ namespace Tests.AdDomainSource
 
         /// <summary>A multi-valued date (alice's dSCorePropagationData): a row per value, as DateTime, keyed by her objectGUID.</summary>
         [Fact]
-        public void B4_Run_ReadsEachValueOfAMultiValuedDate()
+        public void Run_ReadsEachValueOfAMultiValuedDate()
         {
             var host = NewHost(directory, "SearchFilter=(sAMAccountName=alice)", "AttributesToLoad=objectGUID,sAMAccountName,dSCorePropagationData");
             Assert.Equal(DTSValidationStatus.VS_ISVALID, host.Validate());

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests.AdDomainSource
 {
     /// <summary>
-    /// The rules jobs B1-B4 rest on: attribute typing and translation, the packager's rows, the
+    /// The rules the "Active Directory Domain Source" rests on: attribute typing and translation, the packager's rows, the
     /// validators' order and checks, paging and preview limits.
     /// </summary>
     [Collection("Directory")]

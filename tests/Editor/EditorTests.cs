@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests.Editor
 {
     /// <summary>
-    /// Jobs B5–B9: the "Active Directory Domain Source" editor on a component the host added and set up,
+    /// The "Active Directory Domain Source" editor on a component the host added and set up,
     /// against the directory stand-in. Message boxes are closed by a timer that keeps their text.
     /// </summary>
     [Collection("Directory")]
@@ -39,7 +39,7 @@ namespace Tests.Editor
         }
 
         [Fact]
-        public void B5_EditOpensTheFormFilledFromTheSavedProperties()
+        public void EditOpensTheFormFilledFromTheSavedProperties()
         {
             ActiveDirectoryDataflowSourceUIForm shown = null;
             string[] texts = null;
@@ -62,7 +62,7 @@ namespace Tests.Editor
         }
 
         [Fact]
-        public void B6_ApplyAndSaveAndExitWriteTheFormBackAndCancelWritesNothingMore()
+        public void ApplyAndSaveAndExitWriteTheFormBackAndCancelWritesNothingMore()
         {
             var editor = new ActiveDirectoryDataflowSourceUI();
             editor.Initialize(host.MetaData, null);
@@ -95,7 +95,7 @@ namespace Tests.Editor
         }
 
         [Fact]
-        public void B7_GetSchemaListsTheSchemaWithTheSavedAttributesCheckedAndAFailureLeavesItEmpty()
+        public void GetSchemaListsTheSchemaWithTheSavedAttributesCheckedAndAFailureLeavesItEmpty()
         {
             using (var form = OpenForm())
             {
@@ -119,7 +119,7 @@ namespace Tests.Editor
         [Theory]
         [InlineData(1, 1)]
         [InlineData(0, 10)]
-        public void B8_PreviewFillsTheGridWithTheFirstRowsOrAllPages(int limit, int rows)
+        public void PreviewFillsTheGridWithTheFirstRowsOrAllPages(int limit, int rows)
         {
             using (var form = OpenForm())
             {
@@ -135,7 +135,7 @@ namespace Tests.Editor
         }
 
         [Fact]
-        public void B8_APageSizeThatIsNoNumberShowsAMessageAndEnablesPreviewAgain()
+        public void PreviewWithAPageSizeThatIsNoNumberShowsAMessageAndEnablesPreviewAgain()
         {
             using (var form = OpenForm())
             {
@@ -150,7 +150,7 @@ namespace Tests.Editor
         }
 
         [Fact]
-        public void B9_UseTaskSecurityContextClearsAndDisablesAccountAndPassword()
+        public void UseTaskSecurityContextClearsAndDisablesAccountAndPassword()
         {
             using (var form = OpenForm())
             {

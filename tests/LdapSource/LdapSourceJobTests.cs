@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.LdapSource
 {
     /// <summary>
-    /// Jobs A1-A6 of the "LDAP Source", through the component as the host drives it.
+    /// The "LDAP Source" added to a data flow, set up, validated and run, through the component as the host drives it.
     /// </summary>
     [Collection("Directory")]
     public class LdapSourceJobTests
@@ -24,7 +24,7 @@ namespace Tests.LdapSource
             this.directory = directory;
         }
 
-        /// <summary>The component set up with issue 3's input; "Name=Value" overrides replace its settings.</summary>
+        /// <summary>The component set up against the test directory; "Name=Value" overrides replace its settings.</summary>
         internal static ComponentHost NewHost(DirectoryFixture directory, params string[] overrides)
         {
             var settings = new Dictionary<string, string>
@@ -48,7 +48,7 @@ namespace Tests.LdapSource
         }
 
         [Fact]
-        public void A1_AddedToADataFlow_ItCreatesItsPropertiesAndOneOutput()
+        public void AddedToADataFlow_ItCreatesItsPropertiesAndOneOutput()
         {
             var host = new ComponentHost(TypeName);
             var properties = host.MetaData.CustomPropertyCollection;
@@ -68,7 +68,7 @@ namespace Tests.LdapSource
         }
 
         [Fact]
-        public void A2_ArrayPropertiesSetAsCommaText_BecomeStringArrays()
+        public void ArrayPropertiesSetAsCommaText_BecomeStringArrays()
         {
             var host = new ComponentHost(TypeName);
             host.SetProperty("AttributesToLoad", "cn,mail");
@@ -81,12 +81,12 @@ namespace Tests.LdapSource
 
         /// <summary>
         /// Both sign-ins: the account (BASIC) and the task's own identity (NEGOTIATE, the defaults). Validate's
-        /// ReinitializeMetaData (A4) types each column from the schema and the semantic groups.
+        /// ReinitializeMetaData types each column from the schema and the semantic groups.
         /// </summary>
         [Theory]
         [InlineData("AuthenticationType=BASIC")]
         [InlineData("AuthenticationType=NEGOTIATE", "UseTaskSecurityContext=true", "ConnectionAccountName=", "ConnectionAccountPassword=")]
-        public void A3_A4_Validate_RebuildsAndTypesTheColumnsWhenTheyNoLongerMatchAttributesToLoad(params string[] signIn)
+        public void Validate_RebuildsAndTypesTheColumnsWhenTheyNoLongerMatchAttributesToLoad(params string[] signIn)
         {
             var host = NewHost(directory, signIn);
 
@@ -110,7 +110,7 @@ namespace Tests.LdapSource
         }
 
         [Fact]
-        public void A5_SetOutputColumnDataTypeProperties_AcceptsTheChosenType()
+        public void SetOutputColumnDataTypeProperties_AcceptsTheChosenType()
         {
             var host = NewHost(directory);
             host.Validate();
@@ -128,7 +128,7 @@ namespace Tests.LdapSource
         /// (00 to 0F) also read as UTF-8 text.
         /// </summary>
         [Fact]
-        public void A6_Run_ReadsEveryPageIntoParentAndMultiValueRows()
+        public void Run_ReadsEveryPageIntoParentAndMultiValueRows()
         {
             var host = NewHost(directory);
             host.Validate();

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests.LdapSource
 {
     /// <summary>
-    /// The rules jobs A1-A7 rest on: decoders, type tables, schema look-up, paged request, row shapes,
+    /// The rules the "LDAP Source" rests on: decoders, type tables, schema look-up, paged request, row shapes,
     /// Validate's messages, the comma-list converter and range retrieval's directive.
     /// </summary>
     [Collection("Directory")]
@@ -174,9 +174,9 @@ namespace Tests.LdapSource
             Assert.Throws<ArgumentNullException>(() => staff.ToDataTable(connection, factory, table, "distinguishedName"));
         }
 
-        /// <summary>Part 004's copy also reads a binary key as bytes, even bytes that read as UTF-8 (dave's objectGUID).</summary>
+        /// <summary>LDAPETL's copy also reads a binary key as bytes, even bytes that read as UTF-8 (dave's objectGUID).</summary>
         [Fact]
-        public void SearchResultToDataTable_004Copy_ReadsABinaryKeyAsBytes()
+        public void SearchResultToDataTable_LdapEtlCopy_ReadsABinaryKeyAsBytes()
         {
             var host = LdapSourceJobTests.NewHost(directory, "AttributesToLoad=sAMAccountName", "SearchFilter=(sAMAccountName=dave)");
             var connection = new LdapConnectionFactory((ILdapConnectionPropertiesContainer) host.Component).Create();
@@ -217,7 +217,7 @@ namespace Tests.LdapSource
             Assert.Equal("", converter.ConvertTo(new string[0], typeof(string)));
         }
 
-        /// <summary>A7: the parts of range retrieval that hold without Active Directory.</summary>
+        /// <summary>The parts of range retrieval that hold without Active Directory.</summary>
         [Theory]
         [InlineData("member;range=0-1499", "member")]
         [InlineData("member;binary", "member;binary")]

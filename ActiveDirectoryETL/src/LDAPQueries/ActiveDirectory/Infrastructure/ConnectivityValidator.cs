@@ -7,7 +7,7 @@ namespace ActiveDirectoryETL.LDAPQueries.ActiveDirectory.Infrastructure
 {
     /// <summary>
     /// The forest, domain and query checks of ActiveDirectoryConnectionValidator: the forest through
-    /// its directory context, the rest through part 004's validators; a failure throws its message.
+    /// its directory context, the rest through LDAPETL's validators; a failure throws its message.
     /// </summary>
     public static class ConnectivityValidator
     {
