@@ -125,7 +125,7 @@ namespace System.DirectoryServices.Protocols
             {
                 throw Translate(e);
             }
-            if (done == null) throw new LdapException(81, ErrorMessages.For(81));
+            if (done == null) throw new LdapException(N.LdapException.SERVER_DOWN, ErrorMessages.For(N.LdapException.SERVER_DOWN));
 
             var responseControls = (done.Controls ?? new N.LdapControl[0]).Select(ToControl).ToArray();
             var response = new SearchResponse(string.IsNullOrEmpty(done.ErrorMessage) ? null : done.ErrorMessage,
@@ -161,7 +161,7 @@ namespace System.DirectoryServices.Protocols
             if (connection.Connected) return;
             var identifier = (LdapDirectoryIdentifier) Directory;
             var server = identifier.Servers == null ? null : identifier.Servers.FirstOrDefault();
-            if (string.IsNullOrEmpty(server)) throw new LdapException(81, ErrorMessages.For(81));
+            if (string.IsNullOrEmpty(server)) throw new LdapException(N.LdapException.SERVER_DOWN, ErrorMessages.For(N.LdapException.SERVER_DOWN));
             var port = identifier.PortNumber;
             var colon = server.LastIndexOf(':');
             if (colon > 0)
@@ -176,13 +176,13 @@ namespace System.DirectoryServices.Protocols
             }
             catch (N.LdapException)
             {
-                throw new LdapException(81, ErrorMessages.For(81));
+                throw new LdapException(N.LdapException.SERVER_DOWN, ErrorMessages.For(N.LdapException.SERVER_DOWN));
             }
         }
 
         private static LdapException Translate(N.LdapException e)
         {
-            var code = e.ResultCode == N.LdapException.CONNECT_ERROR ? 81 : e.ResultCode;
+            var code = e.ResultCode == N.LdapException.CONNECT_ERROR ? N.LdapException.SERVER_DOWN : e.ResultCode;
             return new LdapException(code, ErrorMessages.For(code));
         }
 
