@@ -83,7 +83,7 @@ namespace System.DirectoryServices.Protocols
             private int Header(byte tag)
             {
                 if (position >= data.Length || data[position] != tag)
-                    throw new LdapException(84, "A decoding error occurred.");
+                    throw new LdapException(Novell.Directory.Ldap.LdapException.DECODING_ERROR, "A decoding error occurred.");
                 position++;
                 int length = data[position++];
                 if (length >= 0x80)

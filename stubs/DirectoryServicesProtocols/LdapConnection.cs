@@ -17,7 +17,7 @@ namespace System.DirectoryServices.Protocols
     public class LdapDirectoryIdentifier : DirectoryIdentifier
     {
         /// <summary>A server name may carry its port: "host:port".</summary>
-        public LdapDirectoryIdentifier(string server) : this(server, 389)
+        public LdapDirectoryIdentifier(string server) : this(server, N.LdapConnection.DEFAULT_PORT)
         {
         }
 
@@ -82,9 +82,9 @@ namespace System.DirectoryServices.Protocols
             try
             {
                 if (simple)
-                    connection.Bind(3, credential == null ? "" : credential.UserName, credential == null ? "" : credential.Password);
+                    connection.Bind(N.LdapConnection.Ldap_V3, credential == null ? "" : credential.UserName, credential == null ? "" : credential.Password);
                 else if (connection.Bound)
-                    connection.Bind(3, null, (string) null);
+                    connection.Bind(N.LdapConnection.Ldap_V3, null, (string) null);
             }
             catch (N.LdapException e)
             {
@@ -130,7 +130,7 @@ namespace System.DirectoryServices.Protocols
             var responseControls = (done.Controls ?? new N.LdapControl[0]).Select(ToControl).ToArray();
             var response = new SearchResponse(string.IsNullOrEmpty(done.ErrorMessage) ? null : done.ErrorMessage,
                 responseControls, new SearchResultEntryCollection(entries));
-            if (done.ResultCode != 0) throw new DirectoryOperationException(ErrorMessages.For(done.ResultCode));
+            if (done.ResultCode != N.LdapException.SUCCESS) throw new DirectoryOperationException(ErrorMessages.For(done.ResultCode));
             return response;
         }
 
