@@ -81,7 +81,7 @@ namespace Tests.AdDomainSource
             switch (kind)
             {
                 case "filetime": attribute = new IntegerEncodedTimeValueAttribute("pwdLastSet", "INT64", false); break;
-                case "generalized": attribute = new GenerilizedTimeTypeAttribute("whenCreated", "GENERILIZEDTIME", false); break;
+                case "generalized": attribute = new GenerilizedTimeTypeAttribute("whenCreated", "GENERALIZEDTIME", false); break;
                 case "int": attribute = new Int32TypeAttribute("groupType", "INT", false); break;
                 case "int64": attribute = new Int64TypeAttribute("uSNChanged", "INT64", false); break;
                 case "sid": attribute = new ObjectSIDAttribute(); raw = Convert.FromBase64String(value); break;

@@ -56,7 +56,7 @@ namespace ActiveDirectoryETL.LDAPAttributes.ActiveDirectory
                     throw new UnknownActiveDirectoryAttributeTypeException("Attribute " + attributeName +
                                                                            " is of type SID, currently only objectSID is supported for extraction");
                 case "GENERALIZEDTIME":
-                    return new GenerilizedTimeTypeAttribute(attributeName, "GENERILIZEDTIME", multiValue);
+                    return new GenerilizedTimeTypeAttribute(attributeName, "GENERALIZEDTIME", multiValue);
                 case "OCTETSTRING":
                     // Only objectGUID is read as binary; other octet strings have no translator
                     // and are rejected.

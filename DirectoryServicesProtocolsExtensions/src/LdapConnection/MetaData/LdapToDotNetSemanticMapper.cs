@@ -29,8 +29,8 @@ namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
         /// Syntax OIDs, not attribute names; these are looked up only by syntax, so any attribute
         /// with this syntax becomes a DateTime.
         /// </summary>
-        static readonly List<string> GenerilizedTimeAttributes = new List<string>() { "1.3.6.1.4.1.1466.115.121.1.24" };
-        static readonly List<string> UTCGenerilizedTimeAttributes = new List<string>() { "1.3.6.1.4.1.1466.115.121.1.53" };
+        static readonly List<string> GeneralizedTimeSyntaxes = new List<string>() { "1.3.6.1.4.1.1466.115.121.1.24" };
+        static readonly List<string> UTCGeneralizedTimeSyntaxes = new List<string>() { "1.3.6.1.4.1.1466.115.121.1.53" };
 
         /// <summary>
         /// Returns true exactly when GetDotNetSemanticType and GetDotNetSemanticConverter would
@@ -38,8 +38,8 @@ namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
         /// </summary>
         public static bool DoesAttributeValueHasDifferentSemanticMeaning(string attributeName, string rfc2252Syntax)
         {
-            if (UTCGenerilizedTimeAttributes.Contains(rfc2252Syntax) ||
-                GenerilizedTimeAttributes.Contains(rfc2252Syntax) ||
+            if (UTCGeneralizedTimeSyntaxes.Contains(rfc2252Syntax) ||
+                GeneralizedTimeSyntaxes.Contains(rfc2252Syntax) ||
                 Int64DateTimeEncodedAttributes.Contains(attributeName, StringComparer.OrdinalIgnoreCase) ||
                 GUIDEncodedBinaryAttributes.Contains(attributeName, StringComparer.OrdinalIgnoreCase))
                 return true;
@@ -87,7 +87,7 @@ namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
 
         static Type GetDotNetSemanticTypeBasedOnRFC2252Syntax(string rfc2252Syntax)
         {
-            if (UTCGenerilizedTimeAttributes.Contains(rfc2252Syntax) || GenerilizedTimeAttributes.Contains(rfc2252Syntax))
+            if (UTCGeneralizedTimeSyntaxes.Contains(rfc2252Syntax) || GeneralizedTimeSyntaxes.Contains(rfc2252Syntax))
                 return Type.GetType("System.DateTime");
 
             return null;
@@ -129,10 +129,10 @@ namespace DirectoryServicesProtocolsExtensions.LdapConnection.MetaData
         {
             // Both time syntaxes give DateTime but need separate decoders, so the type lookup
             // merges them while this one keeps them apart.
-            if (GenerilizedTimeAttributes.Contains(rfc2252Syntax))
+            if (GeneralizedTimeSyntaxes.Contains(rfc2252Syntax))
                 return LdapValueDecoder.DecodeGeneralizedTime;
 
-            if (UTCGenerilizedTimeAttributes.Contains(rfc2252Syntax))
+            if (UTCGeneralizedTimeSyntaxes.Contains(rfc2252Syntax))
                 return LdapValueDecoder.DecodeUtcGeneralizedTime;
             
             return null;
