@@ -22,7 +22,7 @@ namespace ADSourceUI
             PopulateDomainTextBoxFromDomainNameCustomProperty();
             PopulateBaseDNTextBoxFromBaseDNCustomProperty();
             PopulateAccountTextBoxFromConnectionAccountNameCustomProperty();
-            PopulatePasswordTexBoxFromConnectionAccountPasswordCustomProperty();
+            PopulatePasswordTextBoxFromConnectionAccountPasswordCustomProperty();
             // The attribute list is rebuilt from saved values only, so attributes not saved
             // earlier never appear here to be checked.
             PopulateAttributeListCheckBoxWithAttributesToLoadValues();
@@ -71,7 +71,7 @@ namespace ADSourceUI
             activeDirectoryDataflowSourceUIForm.TxtAccount.Text = activeDirectoryDataflowSourceUIForm.CustomPropertiesManager.GetConnectionAccountNamePropertyValue();
         }
 
-        private void PopulatePasswordTexBoxFromConnectionAccountPasswordCustomProperty()
+        private void PopulatePasswordTextBoxFromConnectionAccountPasswordCustomProperty()
         {
             activeDirectoryDataflowSourceUIForm.TxtPassword.Text = activeDirectoryDataflowSourceUIForm.CustomPropertiesManager.GetConnectionAccountPasswordPropertyValue();
         }
